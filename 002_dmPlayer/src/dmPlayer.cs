@@ -693,7 +693,7 @@ namespace dmPlayer
 					BeginInvoke(new AutoStopDelegate(AutoStop));
 			}
 
-			if (vcr.State != vcrbox.vcrModes.play)
+			if (!vcr.GetPlayMode())
 			{
 				// When not playing, the fractional part of the seeker position becomes the blend
 				// weight. With Length 11 and cursor 0.35, seekPos is 3.5 and frameAfterAlpha is

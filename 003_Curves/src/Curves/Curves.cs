@@ -407,7 +407,7 @@ namespace Curves
 			float tmpd;
 			Point vertex0 = new Point(this);
 			Point vertex1 = new Point(this);
-			for(int i=begin;i<finish;i+=2)
+			for(int i=begin;i<finish;i++)
 			{
 				vertex0.Index=i;
 				vertex1.Index=i+1;
@@ -415,7 +415,7 @@ namespace Curves
 				if(tmpd<dist)
 				{
 					dist = tmpd;
-					p = tmpp;
+					p = new Point(tmpp);
 				}
 			}
 			
@@ -425,14 +425,14 @@ namespace Curves
 			if(tmpd<dist)
 			{
 				dist = tmpd;
-				p = tmpp;
+				p = new Point(tmpp);
 			}
 			endPoint.Index = finish;
 			tmpp = GetClosest3DPointToLine(x,y,z,endPoint,end,k,out tmpd);
 			if(tmpd<dist)
 			{
 				dist = tmpd;
-				p = tmpp;
+				p = new Point(tmpp);
 			}
 			
 			return p;

@@ -549,9 +549,6 @@ namespace VideoMotion.SIFTFlow
 			matchEOpacity=(float)reader.ReadDouble();
 			matchOOpacity=(float)reader.ReadDouble();
 			flowArrowsOpacity=(float)reader.ReadDouble();
-			// This second call resets every field, so the values just read are overwritten with
-			// the defaults.
-			InitMembers();
 		}
 
 		#endregion
