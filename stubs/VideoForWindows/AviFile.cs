@@ -65,7 +65,8 @@ namespace VideoForWindows {
       if (Width <= 0 || Height <= 0) throw new AviException("Invalid video size " + Width + "x" + Height);
       if (FrameRate <= 0) FrameRate = usPerFrame > 0 ? 1e6 / usPerFrame : 25;
 
-      string cc = compression < 0x10000 ? "#" + compression : Encoding.ASCII.GetString(BitConverter.GetBytes(compression));
+      string cc = compression < 6 ? new[] { "RGB", "RLE8", "RLE4", "BITFIELDS", "JPEG", "PNG" }[compression]
+        : compression < 0x10000 ? "#" + compression : Encoding.ASCII.GetString(BitConverter.GetBytes(compression));
       string u = cc.ToUpperInvariant();
       mjpeg = u == "MJPG" || u == "AVRN" || u == "JPEG" || u == "DMB1" || compression == 4;
       if (!mjpeg) {
@@ -199,17 +200,19 @@ namespace VideoForWindows {
     }
 
     Bitmap DecodeJpeg(byte[] d, int index) {
-      Bitmap src;
-      try { src = new Bitmap(new MemoryStream(AddDefaultHuffman(d))); }
-      catch (Exception) { throw new AviException("Cannot decode JPEG frame " + index); }
-      using (src) {
-        var bmp = new Bitmap(Width, Height, PixelFormat.Format24bppRgb);
+      var bmp = new Bitmap(Width, Height, PixelFormat.Format24bppRgb);
+      try {
+        if (d.Length < 4 || d[0] != 0xFF || d[1] != 0xD8) throw new ArgumentException();
+        using (var src = new Bitmap(new MemoryStream(AddDefaultHuffman(d))))
         using (var g = Graphics.FromImage(bmp)) {
           g.InterpolationMode = InterpolationMode.NearestNeighbor;
           g.PixelOffsetMode = PixelOffsetMode.Half;
           g.DrawImage(src, new Rectangle(0, 0, Width, Height), 0, 0, src.Width, src.Height, GraphicsUnit.Pixel);
         }
         return bmp;
+      } catch (Exception) {
+        bmp.Dispose();
+        throw new AviException("Cannot decode JPEG frame " + index);
       }
     }
 

@@ -29,10 +29,18 @@ namespace Utils
 		}
 
 		/// <summary>
-		/// Draws the whole image into the given rectangle with its alpha scaled by alpha.
+		/// Draws the whole image into the given rectangle with its alpha scaled by alpha. Under
+		/// Mono, libgdiplus darkens an image without an alpha channel instead of blending it, so
+		/// such an image is blended through a copy that has one.
 		/// </summary>
 		public static void drawImageAlpha(Graphics g, Image image, float x, float y, float width, float height, float alpha)
 		{
+			if (alpha < 1 && !Image.IsAlphaPixelFormat(image.PixelFormat))
+			{
+				using (Bitmap withAlpha = new Bitmap(image))
+					drawImageAlpha(g, withAlpha, x, y, width, height, alpha);
+				return;
+			}
 			ColorMatrix matrix = new ColorMatrix();
 			matrix.Matrix33 = alpha;
 			using (ImageAttributes attributes = new ImageAttributes())
