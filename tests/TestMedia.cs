@@ -126,7 +126,7 @@ static class TestMedia
 		lock (typeof(TestMedia))
 			if (queue == null)
 			{
-				Environment.CurrentDirectory = Path.GetDirectoryName(typeof(dmPlayer.dmPlayer).Assembly.Location);
+				Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
 				queue = new BlockingCollection<Action>();
 				Thread t = new Thread(() => { foreach (Action a in queue.GetConsumingEnumerable()) a(); });
 				t.IsBackground = true;

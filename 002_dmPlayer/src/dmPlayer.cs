@@ -1105,7 +1105,7 @@ namespace dmPlayer
 			left.Value = frame;
 			left.ArcLength = left.ArcLength - length/2;
 			right.Value = frame;
-			right.ArcLength = left.ArcLength + length/2;
+			right.ArcLength = right.ArcLength + length/2;
 			curve = curve.subCurve(left , right );
 		}
 		
