@@ -31,6 +31,25 @@ namespace dmPlayer
         [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
         public static extern int GetLongPathName([MarshalAs(UnmanagedType.LPTStr)] string path,
         [MarshalAs(UnmanagedType.LPTStr)] StringBuilder longPath, int longPathLength);
+
+        /// <summary>
+        /// Playback, buffering, processing and search threads repaint the window too. Under Mono,
+        /// invalidating this double-buffered window from another thread corrupts its invalid
+        /// region, so their repaints are posted to the window's own thread; a window already gone
+        /// has nothing to repaint.
+        /// </summary>
+        public new void Invalidate()
+        {
+            if (!InvokeRequired)
+                base.Invalidate();
+            else
+                try
+                {
+                    if (IsHandleCreated)
+                        BeginInvoke(new MethodInvoker(base.Invalidate));
+                }
+                catch (InvalidOperationException) { }
+        }
         #endregion
 
         #region MEMBERS

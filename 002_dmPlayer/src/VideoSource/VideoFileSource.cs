@@ -122,9 +122,13 @@ namespace VideoSource
 			return frames[frame] ?? GetFrameBitmap(frame);
 		}
 
+		/// <summary>
+		/// Frame i as a bitmap of the caller's own, for threads other than the screen's, which
+		/// may be drawing the buffered one; null outside the video.
+		/// </summary>
 		public Bitmap GetBufferedBitmap(int frame)
 		{
-			return quicklyGetFrame(frame);
+			return frame < 0 || frame >= buffer.Length ? null : GetFrameBitmap(frame);
 		}
 
 		public bool FramesLeftToBuffer()
