@@ -198,6 +198,11 @@ public class PlayerTests
 			Assert.True(WaitFor(() => (float)Get(p, "testAlpha") == 1));
 			Assert.InRange((int)Get(p, "queryFrame"), 4, 8);
 			Assert.NotNull(Get(p, "testBmp"));
+			// Where nothing ever moves, the search runs to the last frame and finds nothing.
+			Mouse(p, "Down", Screen(p, 140, 110));
+			Mouse(p, "Up", Screen(p, 140, 110));
+			Assert.True(WaitFor(() => !((System.Threading.Thread)Get(p, "queryThread")).IsAlive));
+			Assert.Null(Get(p, "testBmp"));
 			Click(p, "enableSearchToolStripMenuItem");
 			p.Close();
 		});

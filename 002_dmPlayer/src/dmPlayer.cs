@@ -1050,7 +1050,7 @@ namespace dmPlayer
 			Curve estimated = Motion.GetGlobalMotionTrajectory((float)(int)frameFloatIndex , PointF.Empty , Int32.MaxValue , frameSize);
 			estimated.spline();
 			int step = Math.Max(1, fileSource.Length/80);
-			for ( int i = (int)frameFloatIndex ; i < fileSource.Length ; i+=step )
+			for ( int i = (int)frameFloatIndex ; i < estimated.VerticesCount() ; i+=step )
 			{
 				Vertex ev = estimated.VertexAt(i);
 				pt.X = queryPt.X + ev.X;
