@@ -93,20 +93,15 @@ namespace CompactSerialization.IO
 		readonly BinaryWriter w;
 
 		public CompactBinaryWriter(Stream stream) { w = new BinaryWriter(stream); }
-		public void Flush() { w.Flush(); }
+		internal void Flush() { w.Flush(); }
 
 		public void Write(bool v) { w.Write(v); }
 		public void Write(byte v) { w.Write(v); }
-		public void Write(short v) { w.Write(v); }
 		public void Write(int v) { w.Write(v); }
-		public void Write(long v) { w.Write(v); }
 		public void Write(float v) { w.Write(v); }
 		public void Write(double v) { w.Write(v); }
-		public void Write(char v) { w.Write(v); }
 		/// <summary>Writes a string; null is allowed.</summary>
 		public void Write(string v) { w.Write(v != null); if (v != null) w.Write(v); }
-		/// <summary>Writes a length-prefixed byte array (null allowed); read back with ReadByteArray.</summary>
-		public void Write(byte[] v) { w.Write(v == null ? -1 : v.Length); if (v != null) w.Write(v); }
 
 		/// <summary>Writes a type tag then the value: null, primitives, string, int/float/double/byte
 		/// arrays (raw), registered ICompactSerializable objects (handle + Serialize), registered
@@ -179,14 +174,10 @@ namespace CompactSerialization.IO
 
 		public bool ReadBoolean() { return r.ReadBoolean(); }
 		public byte ReadByte() { return r.ReadByte(); }
-		public short ReadInt16() { return r.ReadInt16(); }
 		public int ReadInt32() { return r.ReadInt32(); }
-		public long ReadInt64() { return r.ReadInt64(); }
 		public float ReadSingle() { return r.ReadSingle(); }
 		public double ReadDouble() { return r.ReadDouble(); }
-		public char ReadChar() { return r.ReadChar(); }
 		public string ReadString() { return r.ReadBoolean() ? r.ReadString() : null; }
-		public byte[] ReadByteArray() { int n = r.ReadInt32(); return n < 0 ? null : Exact(n); }
 
 		/// <summary>Reads one value written by WriteObject. Compact objects are created without a
 		/// constructor (FormatterServices.GetUninitializedObject), then Deserialize is called.</summary>

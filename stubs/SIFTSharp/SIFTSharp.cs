@@ -268,11 +268,9 @@ namespace SIFTSharp {
 	}
 
 	public class KeypointXMLList {
-		public string Name;
-		public int XDim, YDim;
 		public ArrayList Arr;
 		public KeypointXMLList(string name, int xdim, int ydim, ArrayList keypoints) {
-			Name = name; XDim = xdim; YDim = ydim; Arr = keypoints ?? new ArrayList();
+			Arr = keypoints ?? new ArrayList();
 		}
 	}
 
