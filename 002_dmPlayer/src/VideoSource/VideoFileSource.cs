@@ -160,7 +160,12 @@ namespace VideoSource
 		private void endBuffering()
 		{
 			stopBuffering = true;
-			Thread t = bufferThread;
+			join(bufferThread);
+		}
+
+		// Waits for a thread to end, unless it is the calling thread itself.
+		private static void join(Thread t)
+		{
 			if (t != null && t != Thread.CurrentThread)
 				t.Join();
 		}
@@ -222,9 +227,7 @@ namespace VideoSource
 		public void Stop()
 		{
 			stopPlaying = true;
-			Thread t = playThread;
-			if (t != null && t != Thread.CurrentThread)
-				t.Join();
+			join(playThread);
 		}
 
 		/// <summary>
@@ -295,7 +298,6 @@ namespace VideoSource
 		/// </summary>
 		public void Clean()
 		{
-			SignalToStop();
 			WaitForStop();
 			buffer = new Bitmap[0];
 			if (avi != null)
