@@ -169,7 +169,7 @@ namespace VideoForWindows {
         d = br.ReadBytes(lens[index]);
       }
       if (d.Length == 0) return new Bitmap(Width, Height, PixelFormat.Format24bppRgb);
-      return mjpeg ? DecodeJpeg(d, index) : DecodeDib(d);
+      return mjpeg ? DecodeJpeg(d) : DecodeDib(d);
     }
 
     Bitmap DecodeDib(byte[] d) {
@@ -199,7 +199,7 @@ namespace VideoForWindows {
       return bmp;
     }
 
-    Bitmap DecodeJpeg(byte[] d, int index) {
+    Bitmap DecodeJpeg(byte[] d) {
       var bmp = new Bitmap(Width, Height, PixelFormat.Format24bppRgb);
       try {
         if (d.Length < 4 || d[0] != 0xFF || d[1] != 0xD8) throw new ArgumentException();
@@ -212,7 +212,7 @@ namespace VideoForWindows {
         return bmp;
       } catch (Exception) {
         bmp.Dispose();
-        throw new AviException("Cannot decode JPEG frame " + index);
+        return null; // a frame that can't be decoded shows nothing
       }
     }
 
