@@ -113,6 +113,30 @@ public class MotionTests
 	}
 
 	[Fact]
+	public void StopFromAnotherThreadDuringTheAutosaveEndsProcessing()
+	{
+		string path = TestMedia.WriteAvi("autostop.avi", clip, false);
+		BasicMotionExtractor motion = (BasicMotionExtractor)VideoMotionFactory.GetMotion(Open(path));
+		ManualResetEvent inAutosave = new ManualResetEvent(false), stopAsked = new ManualResetEvent(false);
+		motion.Processed += frame =>
+		{
+			if (frame != 3) return;
+			motion.StopProcessing();
+			inAutosave.Set();
+			stopAsked.WaitOne();
+			VideoMotionFactory.SaveMotion(motion, path + ".motion");
+			motion.StartProcessing();
+		};
+		motion.StartProcessing();
+		inAutosave.WaitOne();
+		// As the player's Close does, on the window's thread.
+		motion.StopProcessing();
+		stopAsked.Set();
+		motion.EnsureProcessingStopped();
+		Assert.Equal(4, motion.GetFramesProcessed());
+	}
+
+	[Fact]
 	public void StoppedProcessingResumesWithoutProcessingFramesAgain()
 	{
 		BasicMotionExtractor motion = (BasicMotionExtractor)VideoMotionFactory.GetMotion(Open(TestMedia.WriteAvi("resume.avi", clip, false)));
@@ -140,6 +164,22 @@ public class MotionTests
 			Assert.True(Math.Abs(expected.R - actual.R) + Math.Abs(expected.G - actual.G) < 60, expected + " " + actual);
 			Assert.Null(source.quicklyGetFrame(clip.Length));
 		}
+		// A frame that can't be decoded is null, and the others still buffer to the end.
+		string damaged = TestMedia.WriteAvi("damaged.avi", clip, true);
+		byte[] bytes = File.ReadAllBytes(damaged);
+		string chunks = System.Text.Encoding.GetEncoding("iso-8859-1").GetString(bytes);
+		int chunk = -1;
+		for (int i = 0; i <= 5; i++)
+			chunk = chunks.IndexOf("00dc", chunk + 1, StringComparison.Ordinal);
+		Array.Clear(bytes, chunk + 8, 400);
+		File.WriteAllBytes(damaged, bytes);
+		VideoFileSource broken = Open(damaged);
+		Assert.Null(broken.GetFrameBitmap(5));
+		bool finished = false;
+		broken.BufferUpdated += (s, e) => finished |= e.label == "finished";
+		broken.StartBuffering();
+		Assert.True(TestMedia.WaitFor(() => finished));
+		Assert.NotNull(broken.quicklyGetFrame(6));
 		string text = Path.Combine(TestMedia.Dir, "text.avi");
 		File.WriteAllText(text, "not a video");
 		VideoFileSource bad = Open(text);
@@ -153,9 +193,14 @@ public class MotionTests
 	{
 		VideoFileSource source = Open(TestMedia.WriteAvi("play.avi", clip, false));
 		List<string> buffered = new List<string>();
-		source.BufferUpdated += (s, e) => { lock (buffered) buffered.Add(e.label + e.Frame); };
+		// A seek that ends buffering right after its last frame still leaves "finished" to come, once.
+		source.BufferUpdated += (s, e) => { lock (buffered) buffered.Add(e.label + e.Frame); if (e.Frame == clip.Length - 1) source.SeekFrame(0, false); };
+		source.SeekFrame(0, true);
+		Assert.True(TestMedia.WaitFor(() => !source.FramesLeftToBuffer()));
 		source.SeekFrame(0, true);
 		Assert.True(TestMedia.WaitFor(() => buffered.Contains("finished-1")));
+		source.SeekFrame(1, true);
+		Thread.Sleep(100);
 		Assert.Equal(clip.Length + 1, buffered.Count);
 		Assert.False(source.FramesLeftToBuffer());
 		List<int> shown = new List<int>();

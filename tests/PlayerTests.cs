@@ -84,10 +84,27 @@ public class PlayerTests
 	{
 		OnUI(() =>
 		{
-			string path = WriteAvi("open.avi", MovingSquare(24), false);
+			string path = WriteAvi("open.avi", MovingSquare(24), false), text = Path.Combine(Dir, "notavideo.avi");
+			File.WriteAllText(text, "not a video");
 			dmPlayer.dmPlayer p = new dmPlayer.dmPlayer();
 			p.Show();
+			// A file that can't be read gives a message box and leaves the window as it was.
+			Size size = p.Size;
+			bool dismissed = false;
+			Timer dismiss = new Timer { Interval = 200, Enabled = true };
+			dismiss.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) { f.Close(); dismissed = true; } };
+			p.OpenVideoSource(text);
+			Assert.True(WaitFor(() => dismissed));
+			dismiss.Dispose();
+			Assert.Equal(size, p.Size);
 			p.OpenVideoSource(path);
+			// Stepping while the clip buffers (slowed here) leaves it to buffer and be processed.
+			p.BeginInvoke(new MethodInvoker(() =>
+			{
+				Source(p).BufferUpdated += (s, e) => System.Threading.Thread.Sleep(10);
+				Key(p, Keys.Right);
+				Key(p, Keys.Left);
+			}));
 			bool statusShown = false;
 			ToolStripStatusLabel status = (ToolStripStatusLabel)Get(p, "toolStripStatusLabel1");
 			Assert.True(WaitFor(() => (statusShown |= status.Text.StartsWith("Processing frame")) && ((IVideoMotionExtractor)p.Motion).IsFullyProcessed()));
@@ -213,18 +230,20 @@ public class PlayerTests
 	{
 		OnUI(() =>
 		{
-			string a = WriteAvi("batch1.avi", clip, false), b = WriteAvi("batch2.avi", clip, true);
+			// Short clips: processing ends about when buffering does, and both tell the batch.
+			Bitmap[] frames = clip.Take(3).ToArray();
+			string a = WriteAvi("batch1.avi", frames, false), b = WriteAvi("batch2.avi", frames, true), c = WriteAvi("batch3.avi", frames, true);
 			dmPlayer.dmPlayer p = new dmPlayer.dmPlayer();
 			p.Show();
-			DataObject drop = new DataObject(DataFormats.FileDrop, new[] { a, b });
+			DataObject drop = new DataObject(DataFormats.FileDrop, new[] { a, b, c });
 			Call(p, "dmPlayer_DragDrop", p, new DragEventArgs(drop, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
 			dmPlayer.BatchProcessingList batch = (dmPlayer.BatchProcessingList)Get(typeof(dmPlayer.dmPlayer), "batchWindow");
 			Assert.True(batch.Visible);
 			ListView list = (ListView)Get(batch, "listView");
-			Assert.True(WaitFor(() => File.Exists(a + ".motion") && p.Motion != null && ((VideoFileSource)p.Motion.VideoFrames).VideoSource == b && ((IVideoMotionExtractor)p.Motion).IsFullyProcessed()));
+			Assert.True(WaitFor(() => p.Motion != null && ((VideoFileSource)p.Motion.VideoFrames).VideoSource == c && ((IVideoMotionExtractor)p.Motion).IsFullyProcessed()));
 			Assert.True(WaitFor(() => list.Items.Cast<ListViewItem>().All(i => i.SubItems[1].Text == "100 %")));
 			Click(p, "closeToolStripMenuItem");
-			Assert.True(File.Exists(b + ".motion"));
+			Assert.True(File.Exists(a + ".motion") && File.Exists(b + ".motion") && File.Exists(c + ".motion"));
 			batch.ClearFiles();
 			p.Close();
 		});
@@ -259,6 +278,32 @@ public class PlayerTests
 			Assert.Empty((ArrayList)Get(p, "markers"));
 			Key(p, Keys.C);
 			Assert.False(config.Visible);
+			p.Close();
+		});
+	}
+
+	[Fact]
+	public void OptionAndBatchWindowsClosedWithTheirBoxShowAgain()
+	{
+		OnUI(() =>
+		{
+			dmPlayer.dmPlayer p = new dmPlayer.dmPlayer();
+			p.Show();
+			Form options = (Form)Get(typeof(dmPlayer.dmPlayer), "captureOptionsWindow");
+			Key(p, Keys.S);
+			options.Close();
+			Click(p, "screenCaptureToolStripMenuItem");
+			Assert.True(options.Visible);
+			Key(p, Keys.S);
+			dmPlayer.BatchProcessingList batch = (dmPlayer.BatchProcessingList)Get(typeof(dmPlayer.dmPlayer), "batchWindow");
+			batch.AddFile("one.avi");
+			batch.AddFile("two.avi");
+			batch.Close();
+			batch.ClearFiles();
+			batch.AddFile("one.avi");
+			batch.AddFile("two.avi");
+			Assert.True(batch.Visible);
+			batch.ClearFiles();
 			p.Close();
 		});
 	}

@@ -67,6 +67,7 @@ namespace dmPlayer
             this.MaximizeBox = false;
             this.Name = "BatchProcessingList";
             this.Text = "Batch Processing";
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.BatchProcessingList_FormClosing);
             this.ResumeLayout(false);
 
         }

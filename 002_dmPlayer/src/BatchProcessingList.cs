@@ -108,5 +108,15 @@ namespace dmPlayer
         {
 
         }
+
+        // The window is shared, so closing it only hides it.
+        private void BatchProcessingList_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            if (e.CloseReason == CloseReason.UserClosing)
+            {
+                e.Cancel = true;
+                Hide();
+            }
+        }
     }
 }

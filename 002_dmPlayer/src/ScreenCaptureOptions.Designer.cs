@@ -177,6 +177,7 @@ namespace dmPlayer
             this.Name = "ScreenCaptureOptions";
             this.Text = "Screen Capture Options";
             this.Load += new System.EventHandler(this.ScreenCaptureOptions_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.ScreenCaptureOptions_FormClosing);
             this.ResumeLayout(false);
             this.PerformLayout();
 

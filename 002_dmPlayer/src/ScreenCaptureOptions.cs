@@ -119,6 +119,16 @@ namespace dmPlayer
 
         }
 
+        // The window is shared, so closing it only hides it.
+        private void ScreenCaptureOptions_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            if (e.CloseReason == CloseReason.UserClosing)
+            {
+                e.Cancel = true;
+                Hide();
+            }
+        }
+
 
 
     }

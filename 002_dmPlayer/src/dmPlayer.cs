@@ -339,9 +339,9 @@ namespace dmPlayer
 			if (!fileSource.OK)
 			{
                 if (!captureOptionsWindow.fakePointer) Cursor = Cursors.Default;
-				SetStatus(null);
 				string msg = fileSource.ErrorMessage;
 				fileSource = null;
+				SetStatus(null);
 				updateSize(true);
 				System.Windows.Forms.MessageBox.Show(msg);
 				return;
@@ -1694,6 +1694,8 @@ namespace dmPlayer
 			return filenames;
 		}
 
+		private IVideoMotion batchAdvancedFrom;
+
 		/// <summary>
 		/// Checks whether the loaded file is fully processed whether it has not started or
 		/// is in the middle of a processing. If it has already been worked on, it moves on
@@ -1701,12 +1703,16 @@ namespace dmPlayer
 		/// </summary>
 		private void CheckNextFileToProcess()
 		{
-			// The batch advances only when the current file is fully processed.
-			if (Motion != null
+			// The batch advances only when the current file is fully processed, and once for it,
+			// though both the processing and the buffering thread ask when it is done.
+			IVideoMotion motion = Motion;
+			if (motion != null
 				&&
-				Motion is IVideoMotionExtractor
+				motion is IVideoMotionExtractor
 				&&
-				((IVideoMotionExtractor)Motion).IsFullyProcessed())
+				((IVideoMotionExtractor)motion).IsFullyProcessed()
+				&&
+				Interlocked.Exchange(ref batchAdvancedFrom, motion) != motion)
 			{
 				batchWindow.SetProgress(100, true);
 				string nextFile = batchWindow.GetNextFileToProcess();
@@ -1807,7 +1813,7 @@ namespace dmPlayer
             {
                 int nf = (int)frameFloatIndex - 1;
                 if (nf >= 0)
-                    fileSource.SeekFrame(nf, false);
+                    fileSource.SeekFrame(nf, true);
             }
             if (e.KeyCode.Equals(Keys.Space))
                 if ((Motion is IRenderable) && siftOptionsWindow.Visible)

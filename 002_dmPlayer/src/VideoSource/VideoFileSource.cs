@@ -42,6 +42,7 @@ namespace VideoSource
 		private Thread playThread;
 		private volatile bool stopBuffering;
 		private volatile bool stopPlaying;
+		private volatile bool finished;
 
 		private void InitMembers()
 		{
@@ -89,6 +90,7 @@ namespace VideoSource
 				Length = avi.FrameCount;
 				buffer = new Bitmap[Length];
 				currentFrame = 0;
+				finished = false;
 				OK = true;
 				ErrorMessage = null;
 			}
@@ -144,11 +146,13 @@ namespace VideoSource
 		#region Buffering
 
 		/// <summary>
-		/// Buffers the missing frames from the current one on, wrapping around to the start.
+		/// Buffers the missing frames from the current one on, wrapping around to the start, until
+		/// "finished" has been raised, once for the file. A frame that can't be decoded stays
+		/// unbuffered.
 		/// </summary>
 		public void StartBuffering()
 		{
-			if (!OK || (bufferThread != null && bufferThread.IsAlive) || !FramesLeftToBuffer())
+			if (!OK || (bufferThread != null && bufferThread.IsAlive) || finished)
 				return;
 			stopBuffering = false;
 			bufferThread = new Thread(bufferLoop);
@@ -180,12 +184,15 @@ namespace VideoSource
 					continue;
 				Bitmap bmp = GetFrameBitmap(frame);
 				if (bmp == null)
-					return;
+					continue;
 				frames[frame] = bmp;
 				raiseBufferUpdated(new BufferEventArgs("updated", frame, bmp));
 			}
 			if (!stopBuffering)
+			{
+				finished = true;
 				raiseBufferUpdated(new BufferEventArgs("finished", -1, null));
+			}
 		}
 
 		private void raiseBufferUpdated(BufferEventArgs e)

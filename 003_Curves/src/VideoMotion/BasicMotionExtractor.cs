@@ -8,7 +8,8 @@ namespace VideoMotion {
 	/// <summary>
 	/// Processes a frame segment on a background thread, frame by frame through Process, and keeps
 	/// which frames are done. A stop asked from the processing thread itself (as in the player's
-	/// autosave) never waits for it, and a start asked from it lets the loop go on.
+	/// autosave) never waits for it, and a start asked from it lets the loop go on; a stop asked
+	/// from another thread meanwhile still ends it.
 	/// </summary>
 	[Serializable]
 	public abstract class BasicMotionExtractor : IVideoMotionExtractor, IRenderable, ICompactSerializable {
@@ -22,7 +23,7 @@ namespace VideoMotion {
 		private int beginFrame, endFrame;
 		private object sync;
 		[NonSerialized] private Thread thread;
-		private volatile bool stopAsked;
+		private volatile bool stopAsked, ownStopAsked;
 		private volatile int frameBeingProcessed;
 		private ThreadPriority priority;
 		private bool keepDebugInfo;
@@ -85,17 +86,18 @@ namespace VideoMotion {
 		public void StartProcessing() {
 			Thread previous;
 			lock(sync) {
-				if(thread == Thread.CurrentThread || thread != null && thread.IsAlive && !stopAsked) {
-					stopAsked = false;
+				if(thread == Thread.CurrentThread) {
+					ownStopAsked = false;
 					return;
 				}
+				if(thread != null && thread.IsAlive && !stopAsked) return;
 				previous = thread;
 			}
 			// A thread still finishing after a stop is waited for, so only one thread processes.
 			if(previous != null) previous.Join();
 			lock(sync) {
 				if(thread != null && thread != previous) return;
-				stopAsked = false;
+				stopAsked = ownStopAsked = false;
 				thread = new Thread(processingLoop);
 				thread.IsBackground = true;
 				thread.Name = "motion extraction";
@@ -105,7 +107,8 @@ namespace VideoMotion {
 		}
 
 		public void StopProcessing() {
-			stopAsked = true;
+			if(thread == Thread.CurrentThread) ownStopAsked = true;
+			else stopAsked = true;
 		}
 
 		/// <summary>
@@ -118,7 +121,7 @@ namespace VideoMotion {
 		}
 
 		protected bool ContinueProcessing() {
-			return !stopAsked;
+			return !stopAsked && !ownStopAsked;
 		}
 
 		private void processingLoop() {
@@ -130,7 +133,6 @@ namespace VideoMotion {
 					if(!Process(f)) continue;
 					processed[f] = true;
 					if(Processed != null) Processed(f);
-					if(Refresh != null) Refresh();
 				}
 			} finally {
 				frameBeingProcessed = -1;

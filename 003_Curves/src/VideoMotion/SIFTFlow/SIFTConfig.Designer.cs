@@ -286,7 +286,7 @@ namespace VideoMotion.SIFTFlow
             this.Controls.Add(this.relativeMotionsCheck);
             this.Controls.Add(this.showDebugInfoCheck);
             this.Controls.Add(this.keepDebugInfoCheck);
-            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
             this.Name = "SIFTConfig";
             this.Text = "SIFT Config";
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.SIFTConfig_FormClosing);
