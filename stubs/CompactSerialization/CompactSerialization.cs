@@ -80,10 +80,10 @@ namespace CompactSerialization.Formatters
 
 namespace CompactSerialization.IO
 {
+	// The values are the tag bytes in the stream, kept as files were written with them.
 	internal enum Tag : byte
 	{
-		Null, Bool, Byte, Short, Int, Long, Float, Double, Char, String,
-		IntArray, FloatArray, DoubleArray, ByteArray, Compact, CompactArray, Binary
+		Null = 0, IntArray = 10, Compact = 14, CompactArray = 15, Binary = 16
 	}
 
 	/// <summary>Writes primitives and object graphs (trees; identity and cycles are not kept).</summary>
@@ -103,31 +103,17 @@ namespace CompactSerialization.IO
 		/// <summary>Writes a string; null is allowed.</summary>
 		public void Write(string v) { w.Write(v != null); if (v != null) w.Write(v); }
 
-		/// <summary>Writes a type tag then the value: null, primitives, string, int/float/double/byte
-		/// arrays (raw), registered ICompactSerializable objects (handle + Serialize), registered
-		/// array types (handle, length, each element via WriteObject), and any other [Serializable]
-		/// value via BinaryFormatter. An ICompactSerializable whose exact type is not registered
-		/// throws SerializationException ("type X is not registered with CompactFormatterServices").</summary>
+		/// <summary>Writes a type tag then the value: null, int arrays (raw), registered
+		/// ICompactSerializable objects (handle + Serialize), registered array types (handle, length,
+		/// each element via WriteObject), and any other [Serializable] value via BinaryFormatter. An
+		/// ICompactSerializable whose exact type is not registered throws SerializationException
+		/// ("type X is not registered with CompactFormatterServices").</summary>
 		public void WriteObject(object graph)
 		{
 			if (graph == null) { Mark(Tag.Null); return; }
 			Type t = graph.GetType();
 			short h;
-			if (t.IsPrimitive || t == typeof(string)) {
-				if (graph is bool) { Mark(Tag.Bool); w.Write((bool)graph); return; }
-				if (graph is byte) { Mark(Tag.Byte); w.Write((byte)graph); return; }
-				if (graph is short) { Mark(Tag.Short); w.Write((short)graph); return; }
-				if (graph is int) { Mark(Tag.Int); w.Write((int)graph); return; }
-				if (graph is long) { Mark(Tag.Long); w.Write((long)graph); return; }
-				if (graph is float) { Mark(Tag.Float); w.Write((float)graph); return; }
-				if (graph is double) { Mark(Tag.Double); w.Write((double)graph); return; }
-				if (graph is char) { Mark(Tag.Char); w.Write((char)graph); return; }
-				if (graph is string) { Mark(Tag.String); Write((string)graph); return; }
-			}
 			if (t == typeof(int[])) { Mark(Tag.IntArray); Raw((Array)graph, 4); return; }
-			if (t == typeof(float[])) { Mark(Tag.FloatArray); Raw((Array)graph, 4); return; }
-			if (t == typeof(double[])) { Mark(Tag.DoubleArray); Raw((Array)graph, 8); return; }
-			if (t == typeof(byte[])) { Mark(Tag.ByteArray); Raw((Array)graph, 1); return; }
 			if (t.IsArray && t.GetArrayRank() == 1 && CompactFormatterServices.TryGetHandle(t, out h)) {
 				Array a = (Array)graph;
 				Mark(Tag.CompactArray); w.Write(h); w.Write(a.Length);
@@ -186,19 +172,7 @@ namespace CompactSerialization.IO
 			Tag tag = (Tag)r.ReadByte();
 			switch (tag) {
 				case Tag.Null: return null;
-				case Tag.Bool: return r.ReadBoolean();
-				case Tag.Byte: return r.ReadByte();
-				case Tag.Short: return r.ReadInt16();
-				case Tag.Int: return r.ReadInt32();
-				case Tag.Long: return r.ReadInt64();
-				case Tag.Float: return r.ReadSingle();
-				case Tag.Double: return r.ReadDouble();
-				case Tag.Char: return r.ReadChar();
-				case Tag.String: return ReadString();
 				case Tag.IntArray: { int[] a = new int[r.ReadInt32()]; Raw(a, 4); return a; }
-				case Tag.FloatArray: { float[] a = new float[r.ReadInt32()]; Raw(a, 4); return a; }
-				case Tag.DoubleArray: { double[] a = new double[r.ReadInt32()]; Raw(a, 8); return a; }
-				case Tag.ByteArray: return Exact(r.ReadInt32());
 				case Tag.CompactArray: {
 					Type t = CompactFormatterServices.GetType(r.ReadInt16());
 					Array a = Array.CreateInstance(t.GetElementType(), r.ReadInt32());

@@ -276,8 +276,8 @@ namespace SIFTSharp {
 
 	public class Match {
 		public KeypointN Kp1, Kp2;
-		public double Dist1, Dist2;
-		public Match(KeypointN kp1, KeypointN kp2, double dist1, double dist2) { Kp1 = kp1; Kp2 = kp2; Dist1 = dist1; Dist2 = dist2; }
+		public double Dist1;
+		public Match(KeypointN kp1, KeypointN kp2, double dist1) { Kp1 = kp1; Kp2 = kp2; Dist1 = dist1; }
 	}
 
 	/// <summary>
@@ -317,7 +317,7 @@ namespace SIFTSharp {
 				bool mutual = true;
 				for (int k = 0; k < a.Length && mutual; k++)
 					if (k != i && dist[k * b.Length + best] < d1) mutual = false;
-				if (mutual) found.Add(new Match(a[i], b[best], Math.Sqrt(d1), Math.Sqrt(d2)));
+				if (mutual) found.Add(new Match(a[i], b[best], Math.Sqrt(d1)));
 			}
 			if (found.Count < Math.Max(1, minKeys)) return result;
 			found.Sort(new DistOrder());
