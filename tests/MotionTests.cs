@@ -180,6 +180,7 @@ public class MotionTests
 		broken.StartBuffering();
 		Assert.True(TestMedia.WaitFor(() => finished));
 		Assert.NotNull(broken.quicklyGetFrame(6));
+		Process(broken);
 		string text = Path.Combine(TestMedia.Dir, "text.avi");
 		File.WriteAllText(text, "not a video");
 		VideoFileSource bad = Open(text);

@@ -29,11 +29,12 @@ namespace VideoMotion.SIFTFlow {
 		#region ISIFTMatcher Members
 
 		/// <summary>
-		/// Matches two keypoint sets from the same frame bounds. Null input gives an empty match
-		/// set, and different bounds throw.
+		/// Matches two keypoint sets from the same frame bounds. Null input, or the empty set that
+		/// stands for a frame that could not be read, gives an empty match set, and different
+		/// bounds throw.
 		/// </summary>
 		public KPointMatches MatchFeatures(KPointList from, KPointList to, bool withDebugInfo) {
-			if (from == null || to == null) {
+			if (from == null || to == null || from.keypoints.Length == 0 || to.keypoints.Length == 0) {
 				return new KPointMatches();
 			}
 			if (!from.framebounds.Equals(to.framebounds)) {
