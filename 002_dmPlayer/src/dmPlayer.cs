@@ -566,7 +566,8 @@ namespace dmPlayer
 
 		void dmPlayer_Processed(int frame)
 		{
-			dmPlayer_Refresh();
+			// The extractor's Refresh, raised after each processed frame, updates the status and
+			// autosaves.
 			framesProcessedSinceLastSave++;
 		}
 

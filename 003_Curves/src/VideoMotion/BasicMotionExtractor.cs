@@ -133,6 +133,7 @@ namespace VideoMotion {
 					if(!Process(f)) continue;
 					processed[f] = true;
 					if(Processed != null) Processed(f);
+					if(Refresh != null) Refresh();
 				}
 			} finally {
 				frameBeingProcessed = -1;
