@@ -130,11 +130,32 @@ public class LibraryTests
 	}
 
 	[Fact]
+	public void Animation_AddCancelAndClearFromAnotherThreadDuringUpdates()
+	{
+		var m = StoppedManager();
+		Exception error = null;
+		bool done = false;
+		var loop = new Thread(() => { try { while (!done) m.Update(0); } catch (Exception e) { error = e; } });
+		loop.Start();
+		for (int i = 0; i < 200000 && error == null; i++)
+		{
+			m.Add(Anim(new[] { "c" }, new double[] { 0 }, new double[] { 100 }, new double[] { 0 }, new double[] { 1 }, null, null));
+			m.Cancel("c", 0);
+			if (i % 5 == 0) m.Clear();
+		}
+		done = true;
+		loop.Join();
+		Assert.Null(error);
+	}
+
+	[Fact]
 	public void Animation_RunningManagerDrivesObjectToEndInRealTime()
 	{
 		var m = new AnimationManager();
 		try
 		{
+			// Its loop thread doesn't keep the program alive.
+			Assert.True(((Thread)typeof(AnimationManager).GetField("mainT", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m)).IsBackground);
 			int ends = 0;
 			double[] endValues = null;
 			var done = new ManualResetEvent(false);

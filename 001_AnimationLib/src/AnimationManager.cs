@@ -90,15 +90,18 @@ namespace AnimationLib
 		public AnimationManager()
 		{
 			// Both this timer and the background thread call Update. The timer is static, so all
-			// managers share it.
+			// managers share it. The thread is a background one, so it doesn't keep the program
+			// alive.
 			clockT.Elapsed += new ElapsedEventHandler(clockT_Elapsed);
 			mainT = new Thread(new ThreadStart(animationLoop));
+			mainT.IsBackground = true;
 			mainT.Start();
 		}
 		
 		public void Stop()
 		{
 			clockT.Stop();
+			clockT.Elapsed -= new ElapsedEventHandler(clockT_Elapsed);
 			mainT.Abort();
 		}
 		
@@ -117,6 +120,7 @@ namespace AnimationLib
 		// Cancel the first object whose channel j has the given name and is active
 		public bool Cancel(string str, int j)
 		{
+			lock(aobjects)
 			for(int i = 0; i < aobjects.Count; i++)
 			{
 				AnimationObject ao = (AnimationObject)aobjects[i];
@@ -140,12 +144,14 @@ namespace AnimationLib
 			ao.startT = hrt.millis;
 			ao.adjust();
 			ao.expiryT = ao.startT + ao.duration;
-			aobjects.Add(ao);
+			lock(aobjects)
+				aobjects.Add(ao);
 		}
 		
 		public void Clear()
 		{
-			aobjects.Clear();
+			lock(aobjects)
+				aobjects.Clear();
 		}
 		
 		// Update every object, removing the expired ones
@@ -153,12 +159,13 @@ namespace AnimationLib
 		{
 			int i = 0;
 			// i advances only when nothing was removed, because RemoveAt slides the next object
-			// into slot i.
+			// into slot i. The list is locked for the whole pass, so Add, Cancel and Clear from
+			// other threads wait for it.
+			lock(aobjects)
 			while(i < aobjects.Count)
 			{
 				AnimationObject ao = aobjects[i] as AnimationObject;
-				// The lock is taken per object, not on the list, so it orders work on one object
-				// only.
+				// Each object is locked too, which orders work on that object.
 				lock(ao)
 				{
 					if(ao.expired)
