@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using AnimationLib;
@@ -211,6 +212,9 @@ public class LibraryTests
 		Assert.Equal(25, p.ArcLength, 4);
 		p.Value = 99;                         // clamped to the last value
 		Assert.Equal(2, p.Index, 4);
+		c.Insert(1, 15, 20);                  // a plain vertex halfway along the first segment
+		Assert.Equal(new float[] { 0, 1, 2, 3 }, new[] { 0, 1, 2, 3 }.Select(i => c.VertexAt(i).Index));
+		Assert.Equal(new float[] { 0, 25, 50, 110 }, new[] { 0, 1, 2, 3 }.Select(i => c.VertexAt(i).arcLength));
 	}
 
 	[Fact]
@@ -270,6 +274,10 @@ public class LibraryTests
 		Assert.Equal(15f, tree.closestPointTo(30, 50, 30).Index, 3);
 		Assert.Equal(85f, tree.closestPointTo(30, 50, 170).Index, 3);
 		Assert.Equal(20.5f, tree.closestPointTo(41, 55, 41).Index, 3);
+		// Only spheres near each other merge, so each root bounds one stretch of the curve.
+		var roots = (System.Collections.IList)typeof(SphereTree).GetField("nodes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tree);
+		foreach (object root in roots)
+			Assert.InRange((float)root.GetType().GetProperty("radius").GetValue(root), 0, 60);
 	}
 
 	[Fact]
@@ -318,6 +326,15 @@ public class LibraryTests
 			Assert.Equal(i, s.VertexAt(i).Value);
 		}
 		Assert.True(s.Length() < noisy.Length() * 0.9f);
+		// Plain interior vertices stay plain.
+		var plain = new Curve();
+		plain.Add(0, 0, 0);
+		for (int i = 1; i < 20; i++)
+			plain.Add(5 * i, i % 2 == 0 ? 4 : -4);
+		plain.Add(100, 0, 20);
+		Curve ps = Curve.GetSmoothedCurve(plain, 1);
+		Assert.Equal(2, ps.ValuedVerticesCount());
+		Assert.Equal(10, new CPoint(ps) { Value = 10 }.Index, 1);
 	}
 
 	[Fact]

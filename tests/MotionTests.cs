@@ -66,6 +66,31 @@ public class MotionTests
 		Curves.Curve still = motion.GetGlobalMotionTrajectory(2, new PointF(120, 100), int.MaxValue, bounds);
 		foreach (Curves.Vertex v in still)
 			Assert.True(Math.Abs(v.X - 120) < 1 && Math.Abs(v.Y - 100) < 1, v.X + "," + v.Y);
+		// A time in the last half frame is tracked from the last frame.
+		at = new Curves.Point(motion.GetMotionTrajectory(clip.Length - 0.3f, SquareCentre(clip.Length - 1), int.MaxValue, bounds));
+		at.Value = 8;
+		Assert.InRange(at.X, SquareCentre(8).X - 3, SquareCentre(8).X + 3);
+	}
+
+	[Fact]
+	public void RendererDrawsMatchArrowsUpToTheLastFrame()
+	{
+		SIFTFlowExtractor motion = (SIFTFlowExtractor)Process(Open(TestMedia.WriteAvi("arrows.avi", clip, false)));
+		motion.renderer.matchOOpacity = 1;
+		motion.renderer.matchEOpacity = 1;
+		// Outgoing arrows on the frame before the last, incoming ones on the last.
+		foreach (int frame in new[] { clip.Length - 2, clip.Length - 1 })
+		{
+			Bitmap[] drawn = new Bitmap[2];
+			for (int arrows = 0; arrows < 2; arrows++)
+			{
+				motion.renderer.arrowsOpacity = arrows;
+				drawn[arrows] = new Bitmap(TestMedia.W, TestMedia.H);
+				using (Graphics g = Graphics.FromImage(drawn[arrows]))
+					motion.Paint(g, frame, bounds, Point.Empty, new Point[0], new float[0]);
+			}
+			Assert.Contains(Enumerable.Range(0, TestMedia.W * TestMedia.H), i => drawn[0].GetPixel(i % TestMedia.W, i / TestMedia.W) != drawn[1].GetPixel(i % TestMedia.W, i / TestMedia.W));
+		}
 	}
 
 	[Fact]

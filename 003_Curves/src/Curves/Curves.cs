@@ -139,8 +139,11 @@ namespace Curves
 				pen.LineJoin = LineJoin.Round;
 				pen.EndCap = LineCap.Round;
 				pen.StartCap = LineCap.Round;
+				if(widenedPath!=null)
+					widenedPath.Dispose();
 				widenedPath = (GraphicsPath) path.Clone();
 				widenedPath.Widen(pen);
+				pen.Dispose();
 				widenedPathThickness = thickness;
 			}
 
@@ -173,13 +176,12 @@ namespace Curves
 			Reparametrize(vertices.Count-1,vertices.Count-1);
 		}
 		/// <summary>
-		/// Vertex 'index' itself is also renumbered, since Reparametrize starts at index+1 and
-		/// would otherwise skip it.
+		/// The inserted vertex and every one after it are renumbered and take new arc lengths.
 		/// </summary>
 		internal void Insert(int index, float x, float y)
 		{
 			vertices.Insert(index,new Vertex(x,y));
-			Reparametrize(index+1,vertices.Count-1);
+			Reparametrize(index,vertices.Count-1);
 		}
 
 		/// <summary>
@@ -599,10 +601,9 @@ namespace Curves
 												(inputCurve.VertexAt(j+1) - averageVertex) * (1 - blendWeightRatio);                    								
 					Vertex averageLaplacianVertex = new Vertex(averageLaplacian.X, averageLaplacian.Y);									
 					averageVertex = new Vertex(averageVertex.X + lambda * averageLaplacianVertex.X, averageVertex.Y + lambda * averageLaplacianVertex.Y, averageVertex.Value);					
-					// valuedindex is set only so HasValue reports true and the value is carried
-					// into the output. The resulting value is the source vertex's, or 0 when it
-					// had none.
-					averageVertex.valuedindex = 1;
+					// valuedindex is copied only so HasValue reports whether the source vertex had
+					// a value, which is then carried into the output.
+					averageVertex.valuedindex = inputCurve.VertexAt(j).valuedindex;
 					
 					if (averageVertex.HasValue)				
 						lcurve.Add(averageVertex.X, averageVertex.Y, averageVertex.Value);		
@@ -626,7 +627,7 @@ namespace Curves
 												(lcurve.VertexAt(j+1) - averageVertex) * (1 - blendWeightRatio);                    								
 					Vertex averageLaplacianVertex = new Vertex(averageLaplacian.X, averageLaplacian.Y);									
 					averageVertex = new Vertex(averageVertex.X + mu * averageLaplacianVertex.X, averageVertex.Y + mu * averageLaplacianVertex.Y, averageVertex.Value);					
-					averageVertex.valuedindex = 1;
+					averageVertex.valuedindex = lcurve.VertexAt(j).valuedindex;
 
 					if (averageVertex.HasValue)
 						mcurve.Add(averageVertex.X, averageVertex.Y, averageVertex.Value);					

@@ -74,9 +74,9 @@ namespace VideoMotion {
 			BinaryReader reader = new BinaryReader(inputStream);
 			// The cast to int assumes the file is under 2 GB.
 			byte[] bytes = reader.ReadBytes((int) size);
+			reader.Close(); inputStream.Close();
 			// The cast requires that the file holds an extractor, not just any IVideoMotion.
 			IVideoMotion result = (IVideoMotionExtractor) CompactBinaryFormatter.FromByteArray(bytes);
-			reader.Close(); inputStream.Close();
 			bytes = null;
 			// A forced collection releases the possibly large byte buffer right away.
 			System.GC.Collect();
@@ -94,8 +94,8 @@ namespace VideoMotion {
 			if (bytes != null) {
 				FileStream outputStream = new FileStream(filename, FileMode.Create, FileAccess.Write);
 				BinaryWriter writer = new BinaryWriter(outputStream);
-				writer.Write(bytes);
-				writer.Close(); outputStream.Close();
+				try { writer.Write(bytes); }
+				finally { writer.Close(); outputStream.Close(); }
 				bytes = null;
 				System.GC.Collect();
 			}

@@ -111,7 +111,7 @@ namespace Curves.Acceleration {
 				// Removing from nodes inside this foreach is allowed only because the loop breaks
 				// straight after the change.
 				foreach(SphereNode n in nodes) {
-					float useless = nd.minDistanceTo(x, y, z) + nd.radius;
+					float useless = n.minDistanceTo(x, y, z) + n.radius;
 					float r = nd.radius + n.radius;
 					if(useless < DISTANCE_FACTOR * r) {
 						nodes.Remove(n);

@@ -38,8 +38,8 @@ namespace VideoMotion.SIFTFlow {
 			}
 			// The detector keeps its keypoint lists between calls; they are cleared so the next
 			// frame does not carry over this frame's points.
-			detector.GlobalKeypoints.Clear();
-			detector.GlobalNaturalKeypoints.Clear();
+			if(detector.GlobalKeypoints != null) detector.GlobalKeypoints.Clear();
+			if(detector.GlobalNaturalKeypoints != null) detector.GlobalNaturalKeypoints.Clear();
 			// The working bitmap is attached only for debug display, and it is the shared
 			// imagemap's bitmap, reused on the next load.
 			return new KPointList(withDebugInfo ? imagemap.WorkingBitmap : null, framebounds, kpoints);

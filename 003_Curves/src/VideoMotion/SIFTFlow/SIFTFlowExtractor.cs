@@ -256,7 +256,9 @@ namespace VideoMotion.SIFTFlow {
 			if(frame < 0 || frame >= GetFrameCount())
 				return null;
 			KPoint mypoint = new KPoint(0,0);
-			int fromframe = (int)Math.Round(frame);
+			// A frame in the last half frame rounds to the frame count, so it is kept to the last
+			// frame.
+			int fromframe = Math.Min((int)Math.Round(frame), GetFrameCount()-1);
 			int startframe = searchWindow == int.MaxValue ? 0 : Math.Max(0, fromframe - searchWindow);
 			int endframe = searchWindow == int.MaxValue ? GetFrameCount()-1 : Math.Min(GetFrameCount()-1, fromframe + searchWindow);
 			int actualstartframe = startframe, actualendframe = endframe;

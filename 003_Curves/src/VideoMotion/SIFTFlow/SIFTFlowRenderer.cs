@@ -78,6 +78,7 @@ namespace VideoMotion.SIFTFlow
 				// 102.
 				Brush eraseBrush = new SolidBrush(Color.FromArgb((int)((1.0f-videoOpacity)*255),Color.Black));
 				g.FillRectangle(eraseBrush,bounds);
+				eraseBrush.Dispose();
 			}
 
 				//paint temporary working feature data for the given frame
@@ -115,9 +116,9 @@ namespace VideoMotion.SIFTFlow
 					Color color = Color.Orange;
 					paintKeypoints(g,source.matches[ff-1].from,source.matches[ff-1].framebounds,bounds,color,_matchOOpacity,_matchOOpacity*boundsOpacity);
 
-                    if ((ff > 0) && (source.matches[(int)ff] != null) && (source.matches[ff - 1] != null))
+                    if ((ff > 0) && (source.matches[ff - 1] != null))
                     {
-                        paintKeypointMotions(g, source.matches[ff - 1].from, source.matches[ff - 1].to, globalmotion_next, source.matches[ff].framebounds, bounds, color, _matchOOpacity * arrowsOpacity);
+                        paintKeypointMotions(g, source.matches[ff - 1].from, source.matches[ff - 1].to, globalmotion_next, source.matches[ff - 1].framebounds, bounds, color, _matchOOpacity * arrowsOpacity);
                     }
 				}
 			}
@@ -132,7 +133,7 @@ namespace VideoMotion.SIFTFlow
 				{
 					Color color = Color.Red;
 					paintKeypoints(g,source.matches[ff].from,source.matches[ff].framebounds,bounds,color,_matchEOpacity,_matchEOpacity*boundsOpacity);
-                    if ((ff < source.GetFrameCount() - 1) && (source.matches[(int)ff] != null) && (source.matches[ff+1] != null))
+                    if ((ff < source.GetFrameCount() - 1) && (source.matches[(int)ff] != null))
                     {
                         paintKeypointMotions(g, source.matches[ff].from, source.matches[ff].to, globalmotion, source.matches[ff].framebounds, bounds, color, _matchEOpacity * arrowsOpacity);
                     }
@@ -212,7 +213,8 @@ namespace VideoMotion.SIFTFlow
 				}
 
 			}
-		
+			pen.Dispose();
+			brush.Dispose();
 		}
 
         /// <summary>
@@ -243,7 +245,7 @@ namespace VideoMotion.SIFTFlow
                 paintKeypointMotion(g, kp, kp2, pen);
 		
             }
-		
+			pen.Dispose();
 		}
 
 		private void paintKeypointCenter(Graphics g, KPoint kp, Brush brush)
@@ -331,6 +333,8 @@ namespace VideoMotion.SIFTFlow
 
 				}
 			}
+			pen.Dispose();
+			pen2.Dispose();
 
 		}
 
@@ -399,6 +403,9 @@ namespace VideoMotion.SIFTFlow
 
 
                 }
+            speedBrush.Dispose();
+            axePen.Dispose();
+            bgBrush.Dispose();
         }
 		/// <summary>
 		/// Follows point0 through the flow field forward and backward over up to visibility frames,
@@ -459,6 +466,7 @@ namespace VideoMotion.SIFTFlow
 
 					if (controlpoint_size > 0)
 						g.DrawRectangle(pen,p1.X-controlpoint_size,p1.Y-controlpoint_size,controlpoint_size*2,controlpoint_size*2);
+					pen.Dispose();
 
 					// If the current frame is never reached, the marker stays at the default
 					// point.
@@ -503,6 +511,7 @@ namespace VideoMotion.SIFTFlow
 
 					if (controlpoint_size > 0) 
 						g.DrawRectangle(pen,p1.X-controlpoint_size,p1.Y-controlpoint_size,controlpoint_size*2,controlpoint_size*2);
+					pen.Dispose();
 
 					if (i==f_current)
 					{
@@ -521,6 +530,7 @@ namespace VideoMotion.SIFTFlow
 			Pen mpen = new Pen(Color.FromArgb((int)System.Math.Min(255,markeropacity*255),cursorColor),2.0f);
             int marker_size = 9;
 			g.DrawEllipse(mpen,current_point.X-marker_size,current_point.Y-marker_size,marker_size*2,marker_size*2);
+			mpen.Dispose();
 		}
 
 
