@@ -123,6 +123,10 @@ public class PlayerTests
 			Assert.True(((IVideoMotionExtractor)p.Motion).IsFullyProcessed());
 			Assert.True(((dmPlayer.vcrbox)Get(p, "vcr")).GetPlayMode());
 			Click(p, "autoPlayToolStripMenuItem");
+			// Nothing was processed since the last save: Close still closes the file.
+			VideoFileSource reopened = Source(p);
+			Click(p, "closeToolStripMenuItem");
+			Assert.False(reopened.OK);
 			p.Close();
 		});
 	}
@@ -175,6 +179,15 @@ public class PlayerTests
 			Mouse(p, "Up", OnSquare(p, 8));
 			Assert.True(WaitFor(() => ((AnimationLib.AnimationManager)Get(p, "aniManager")).Count == 0));
 			Assert.True(WaitFor(() => Frame(p) == Math.Round(Frame(p))));
+			// "Clip long curves" keeps the stretch of the given length centred on the frame.
+			Curves.Curve line = new Curves.Curve();
+			for (int i = 0; i <= 100; i++)
+				line.Add(10 * i, 0, i);
+			object[] args = { line, 50f, 400f };
+			Call(p, "clipCurve", args);
+			line = (Curves.Curve)args[0];
+			Assert.Equal(300, line.VertexAt(0).X, 3);
+			Assert.Equal(700, line.VertexAt(line.VerticesCount() - 1).X, 3);
 			p.Close();
 		});
 	}

@@ -331,6 +331,7 @@ namespace dmPlayer
                     {
                         siftOptionsWindow.SetExtractor(ex);
                     }
+                    vcr.VCREvent -= new EventHandler<VCRBoxEventArgs>(vcr_VCREvent);
                     vcr.VCREvent += new EventHandler<VCRBoxEventArgs>(vcr_VCREvent);
                 }
             }
@@ -412,8 +413,8 @@ namespace dmPlayer
 		/** Close the source and all associated files. */
 		private void CloseFile()
 		{
-			// Processing is stopped before saving. The save and the source cleanup only run when
-			// frames were processed since the last save.
+			// Processing is stopped before saving. The save only runs when frames were processed
+			// since the last save; the source is cleaned up either way.
 			SetStatus("Closing...");
 			if (Motion is IVideoMotionExtractor)
 				((IVideoMotionExtractor)Motion).StopProcessing();
@@ -428,10 +429,10 @@ namespace dmPlayer
 				if (framesProcessedSinceLastSave > 0)
 				{
 					SaveMotion(fileSource.VideoSource + ".motion");
-					fileSource.SignalToStop();
-					fileSource.WaitForStop();
-					fileSource.Clean();
 				}
+				fileSource.SignalToStop();
+				fileSource.WaitForStop();
+				fileSource.Clean();
 			}
 			vcr.ProgressSteps = 0;
 			fileSource = null;
@@ -499,6 +500,7 @@ namespace dmPlayer
             {
                 siftOptionsWindow.SetExtractor((SIFTFlowExtractor)Motion);
             }
+            vcr.VCREvent -= new EventHandler<VCRBoxEventArgs>(vcr_VCREvent);
             vcr.VCREvent += new EventHandler<VCRBoxEventArgs>(vcr_VCREvent);
 			this.Text = "dimP - " + Path.GetFileName(fileSource.VideoSource);
 		}
@@ -827,6 +829,7 @@ namespace dmPlayer
 						// 102.
 						Brush b = new SolidBrush(Color.FromArgb( (int)((1.0f - captureOptionsWindow.videoOpacity)*255) , 127 , 127 , 127 ));
 						g.FillRectangle( b , 0 , 0 , Width , Height );
+						b.Dispose();
 					}
 				}
 				else
@@ -881,7 +884,7 @@ namespace dmPlayer
 					if (testAlpha == 1)
 					{
 						g.FillRectangle(Brushes.DarkBlue, r.X, r.Bottom - 5, r.Width * queryFrame / (fileSource.Length-1), 4);
-						g.DrawLine(Pens.Red, frameFloatIndex * r.Width / (fileSource.Length-1), r.Bottom - 5, frameFloatIndex * r.Width / (fileSource.Length-1), r.Bottom);
+						g.DrawLine(Pens.Red, r.X + frameFloatIndex * r.Width / (fileSource.Length-1), r.Bottom - 5, r.X + frameFloatIndex * r.Width / (fileSource.Length-1), r.Bottom);
 						g.DrawRectangle(Pens.SlateBlue, r.X, r.Bottom - 5, r.Width - 2, 4);
 					}
 				}
@@ -1371,7 +1374,7 @@ namespace dmPlayer
 						if ( clipnFilterCurveToolStripMenuItem.Checked )
 						{
 							float hypotenuse = (float)Math.Sqrt( frameSize.Width * frameSize.Width + frameSize.Height * frameSize.Height );
-							clipCurve(ref localMotion , frameFloatIndex, hypotenuse*4 );
+							clipCurve(ref testMotion , frameFloatIndex, hypotenuse*4 );
 						}
 						if ( hoverHintsToolStripMenuItem.Checked )
 						{

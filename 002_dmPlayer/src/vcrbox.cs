@@ -360,6 +360,11 @@ namespace dmPlayer
                         prevState = progress[i];
                     }
 				}
+				// A last step whose state differs from the one before it, or a single step, is a
+				// run of its own.
+				if (processed == progressSteps - 1 && (processed == 0 || prevState != progress[processed - 1]))
+                    g.FillRectangle((prevState == 2) ? progressBr2 : ((prevState == 1) ? progressBr1 : progressBr0),
+                        (trackbRc.X + ((trackbRc.Width * processed) / progressSteps)), cursorRc.Y+2, (trackbRc.Width / progressSteps), cursorRc.Height - 3.5F);
 			}
 
 			g.ResetClip();
