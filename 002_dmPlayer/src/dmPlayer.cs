@@ -805,6 +805,7 @@ namespace dmPlayer
 					g.SetClip( reg, CombineMode.Exclude );
 					Gems.drawImageAlpha( g , faux.Bitmap , frameSize.X , frameSize.Y , frameSize.Width , frameSize.Height , 0.5f );
 					g.ResetClip();
+					reg.Dispose();
 				}
 
 				// Trick to regulate the frame after my alpha

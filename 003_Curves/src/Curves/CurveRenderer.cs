@@ -39,6 +39,8 @@ namespace Curves {
 			curve.widenedPath.FillMode = FillMode.Alternate;
 			g.DrawPath(bPen, curve.Path);
 			g.DrawPath(mPen, curve.widenedPath);
+			bPen.Dispose();
+			mPen.Dispose();
 			// Cursor
 			Point cursor = new Point(curve);
 			cursor.Value = cursorValue;
