@@ -104,7 +104,7 @@ namespace dmPlayer
             return processlist.Count > 1;
         }
 
-        private void listView1_SelectedIndexChanged(object sender, EventArgs e)
+        private void listView_SelectedIndexChanged(object sender, EventArgs e)
         {
 
         }

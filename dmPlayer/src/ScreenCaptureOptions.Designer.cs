@@ -51,7 +51,7 @@ namespace dmPlayer
             this.fixedWindowSizeCheck.TabIndex = 0;
             this.fixedWindowSizeCheck.Text = "Fixed Window Size";
             this.fixedWindowSizeCheck.UseVisualStyleBackColor = true;
-            this.fixedWindowSizeCheck.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
+            this.fixedWindowSizeCheck.CheckedChanged += new System.EventHandler(this.fixedWindowSizeCheck_CheckedChanged);
             // 
             // fixedWindowWidthText
             // 

@@ -71,7 +71,7 @@ namespace dmPlayer
 
 
 
-        private void checkBox1_CheckedChanged(object sender, EventArgs e)
+        private void fixedWindowSizeCheck_CheckedChanged(object sender, EventArgs e)
         {
             syncFromDialog();
 

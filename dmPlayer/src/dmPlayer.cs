@@ -188,7 +188,7 @@ namespace dmPlayer
 		private Bitmap testBmp;
 		private Graphics testG;
 		private float testAlpha;
-		private double pop0;
+		private double lastNearCurveTime;
 
 		#endregion
 		#region SOURCE MANIPULATION
@@ -582,7 +582,7 @@ namespace dmPlayer
                 int total = ((BasicMotionExtractor)Motion).GetFrameCount();
                 int currentlyProcessing = ((BasicMotionExtractor)Motion).GetFrameBeingProcessed();
                 SetStatus(String.Concat("Processing frame ", currentlyProcessing + 1, "/", total));
-			    float percentage = ((float)processed / (float)total) * 100.0f;
+			    float percentage = ((float)processed / total) * 100.0f;
 			    batchWindow.SetProgress(percentage, processed == total);
 			    // Autosave happens every autoSaveEachProcessedFrame frames (20, 40, …). Processing
 			    // is stopped so the saved motion is not being changed while it is written, and
@@ -1052,7 +1052,7 @@ namespace dmPlayer
 		{
 			Curve globalTraj = null;
 			PointF pt = queryPt;
-			Curve estimated = Motion.GetGlobalMotionTrajectory((float)(int)frameFloatIndex , PointF.Empty , Int32.MaxValue , frameSize);
+			Curve estimated = Motion.GetGlobalMotionTrajectory((int)frameFloatIndex , PointF.Empty , Int32.MaxValue , frameSize);
 			estimated.spline();
 			int step = Math.Max(1, fileSource.Length/80);
 			for ( int i = (int)frameFloatIndex ; i < estimated.VerticesCount() ; i+=step )
@@ -1061,11 +1061,11 @@ namespace dmPlayer
 				pt.X = queryPt.X + ev.X;
 				pt.Y = queryPt.Y + ev.Y;
 
-				testMotion = Motion.GetMotionTrajectory((float)i , pt , 100 , frameSize);
+				testMotion = Motion.GetMotionTrajectory(i , pt , 100 , frameSize);
 
 				if ( stabilizeBackgroundToolStripMenuItem.Checked )
 				{
-					globalTraj = Motion.GetGlobalMotionTrajectory((float)i , pt , 100 , frameSize);
+					globalTraj = Motion.GetGlobalMotionTrajectory(i , pt , 100 , frameSize);
 					testMotion -= globalTraj;
 				}
 
@@ -1105,14 +1105,14 @@ namespace dmPlayer
 			if ( queryFrame > -1 )
 			{
 				string[] names = new string[] {"query"};
-				double[] values = new double[] {0};
-				double[] finals = new double[] {400};
-				double[] speeds = new double[] {0};
-				double[] accels = new double[] {1};
+				double[] starts = new double[] {0};
+				double[] spans = new double[] {400};
+				double[] startValues = new double[] {0};
+				double[] endValues = new double[] {1};
 
 
 				AnimationObject ao = new AnimationObject(
-					this , names , values , finals , speeds , accels , _updCB ,_updCB
+					this , names , starts , spans , startValues , endValues , _updCB ,_updCB
 					);
 				aniManager.Add(ao);
 
@@ -1143,7 +1143,7 @@ namespace dmPlayer
 			Curves.Point start = new Curves.Point(curve); Curves.Point stop = new Curves.Point(curve);
 			for ( ; i <= N - 9 ; i++ )
 			{
-				start.Value = (float)i; stop.Value = i + 9 - 1;
+				start.Value = i; stop.Value = i + 9 - 1;
 				float amt = Curves.Point.valueAverageTangent(start , stop).Length;
 				classific[ i + 4 ] = amt > 0.5f;
 			}
@@ -1303,9 +1303,8 @@ namespace dmPlayer
 						{
 							// While "Motion hints" is checked, the fade is sin² of the distance
 							// over 60 px. At 30 px it is sin(π/4)² = 0.5, and at 60 px it is 1.
-							// pop0 holds the last time the pointer was within 60 px. If the
-							// pointer passes 60 px within 1000 ms of that time, the drag is
-							// dropped and the frame springs back.
+							// If the pointer passes 60 px within 1000 ms of lastNearCurveTime,
+							// the drag is dropped and the frame springs back.
 							localMotionAlpha = (float)Math.Sin((Math.PI / 2) * delta / 60.0);
 							localMotionAlpha *= localMotionAlpha;
 							
@@ -1313,7 +1312,7 @@ namespace dmPlayer
 							if ( delta > 60 )
 							{
 								localMotionAlpha = 1;
-								if (now - pop0 < 1000 && disengageToolStripMenuItem.Checked)
+								if (now - lastNearCurveTime < 1000 && disengageToolStripMenuItem.Checked)
 								{
 									Sound.Play("pipDown.wav");
 									dragON = false;
@@ -1323,15 +1322,15 @@ namespace dmPlayer
 								}
 							}
 							else
-								pop0 = now;
+								lastNearCurveTime = now;
 						}
 						else
 						{
 							// Without disengaging, the fade is the square of the distance over 60
 							// px, clamped to 1. At 30 px it is 0.25.
-							localMotionAlpha = Math.Min(1, (float)(delta / 60.0f));
+							localMotionAlpha = Math.Min(1, delta / 60.0f);
 							localMotionAlpha *= localMotionAlpha;
-							pop0 = now;
+							lastNearCurveTime = now;
 						}
 						if ( lastCPT != null )
 						{
@@ -1441,12 +1440,12 @@ namespace dmPlayer
 			// This animates the x/y offset and a third channel. on_upd copies the third channel
 			// into localMotionAlpha, and on_end restarts playback or seeks.
 			string[] names = new string[] { "x" , "y" , "z" };
-			double[] values = new double[] { 0 , 0 , 0 };
-			double[] speeds = new double[] { 150 , 150 , 150 };
-			double[] final = new double[] { frameBeforeOffset.X , frameBeforeOffset.Y , 1 };
-			double[] accels = new double[] { 0 , 0 , 0 };
+			double[] starts = new double[] { 0 , 0 , 0 };
+			double[] spans = new double[] { 150 , 150 , 150 };
+			double[] startValues = new double[] { frameBeforeOffset.X , frameBeforeOffset.Y , 1 };
+			double[] endValues = new double[] { 0 , 0 , 0 };
             AnimationObject ao = new AnimationObject(
-                this, names, values, speeds, final, accels, _updCB, _endCB
+                this, names, starts, spans, startValues, endValues, _updCB, _endCB
                 );
             aniManager.Add(ao);
 		}
@@ -1584,17 +1583,17 @@ namespace dmPlayer
 				Rectangle newCR = this.ClientRectangle;
 				newCR.Height -= (int)( (statusStrip1.Visible ? statusStrip1.Height : 0 ) + vcr.Height + menuStrip1.Height ) ;
 				newCR.Y = menuStrip1.Height;
-				float originalAR = (float)newCR.Height / (float)newCR.Width;
-				float newAR = (float)frameSize.Height / (float)frameSize.Width;
+				float originalAR = (float)newCR.Height / newCR.Width;
+				float newAR = frameSize.Height / frameSize.Width;
 				if (newAR > originalAR)
 				{
-					newFrameSize.Height = (float)newCR.Height;
-					newFrameSize.Width = (float)(newCR.Height / newAR);
+					newFrameSize.Height = newCR.Height;
+					newFrameSize.Width = newCR.Height / newAR;
 				}
 				else
 				{
-					newFrameSize.Width = (float)newCR.Width;
-					newFrameSize.Height = (float)(newFrameSize.Width * newAR) ;
+					newFrameSize.Width = newCR.Width;
+					newFrameSize.Height = newFrameSize.Width * newAR ;
 				}
                 
 				newFrameSize.X = (newCR.Width - newFrameSize.Width) / 2;

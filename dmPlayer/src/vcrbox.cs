@@ -339,32 +339,32 @@ namespace dmPlayer
 			// states 2,2,1,0 over width 240 yield fills of 120, 60 and 60.
 			if (progress != null && progressSteps > 0)
 			{
-			    int processed = 0;
-                int unprocessed = -1;
+			    int runStart = 0;
+                int runEnd = -1;
 
 			    int prevState = progress[0];
 				for (int i = 1; i < progressSteps; i++)
 				{
 					if (progress[i] != prevState)
-                        unprocessed = i-1;
+                        runEnd = i-1;
                     else if (i == progressSteps-1)
-                        unprocessed = i;
-                    if (unprocessed != -1)
+                        runEnd = i;
+                    if (runEnd != -1)
 				    {
                         // x and width are scaled by steps/progressSteps, so runs tile the bar with
                         // no gaps.
                         g.FillRectangle((prevState == 2) ? progressBr2 : ((prevState == 1) ? progressBr1 : progressBr0),
-                            (trackbRc.X + ((trackbRc.Width * processed) / progressSteps)), cursorRc.Y+2, (trackbRc.Width * (unprocessed + 1 - processed) / progressSteps), cursorRc.Height - 3.5F);
-                        processed = i;
-                        unprocessed = -1;
+                            (trackbRc.X + ((trackbRc.Width * runStart) / progressSteps)), cursorRc.Y+2, (trackbRc.Width * (runEnd + 1 - runStart) / progressSteps), cursorRc.Height - 3.5F);
+                        runStart = i;
+                        runEnd = -1;
                         prevState = progress[i];
                     }
 				}
 				// A last step whose state differs from the one before it, or a single step, is a
 				// run of its own.
-				if (processed == progressSteps - 1 && (processed == 0 || prevState != progress[processed - 1]))
+				if (runStart == progressSteps - 1 && (runStart == 0 || prevState != progress[runStart - 1]))
                     g.FillRectangle((prevState == 2) ? progressBr2 : ((prevState == 1) ? progressBr1 : progressBr0),
-                        (trackbRc.X + ((trackbRc.Width * processed) / progressSteps)), cursorRc.Y+2, (trackbRc.Width / progressSteps), cursorRc.Height - 3.5F);
+                        (trackbRc.X + ((trackbRc.Width * runStart) / progressSteps)), cursorRc.Y+2, (trackbRc.Width / progressSteps), cursorRc.Height - 3.5F);
 			}
 
 			g.ResetClip();
