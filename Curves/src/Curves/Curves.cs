@@ -196,30 +196,28 @@ namespace Curves
 			
 			if(from>0)
 			{
-				prevVertex = (Vertex)vertices[from-1];
-				dist = prevVertex.arcLength;
+				crtVertex = (Vertex)vertices[from-1];
+				dist = crtVertex.arcLength;
 			}
 			else
 			{
-				prevVertex = null;
+				crtVertex = null;
 				dist = 0.0f;
 			}
 			
 			for(int i=from;i<=to;i++)
 			{
-				// crtVertex holds the previous vertex and prevVertex the current one, despite the
-				// names.
-				crtVertex = prevVertex;
-				prevVertex = (Vertex)vertices[i];
-				prevVertex.index = i;
-				if(crtVertex!=null)
+				prevVertex = crtVertex;
+				crtVertex = (Vertex)vertices[i];
+				crtVertex.index = i;
+				if(prevVertex!=null)
 				{
-					dist+=(float)Math.Sqrt((prevVertex.X-crtVertex.X)*
-								(prevVertex.X-crtVertex.X)+
-								(prevVertex.Y-crtVertex.Y)*
-								(prevVertex.Y-crtVertex.Y));
+					dist+=(float)Math.Sqrt((crtVertex.X-prevVertex.X)*
+								(crtVertex.X-prevVertex.X)+
+								(crtVertex.Y-prevVertex.Y)*
+								(crtVertex.Y-prevVertex.Y));
 				}
-				prevVertex.arcLength = dist;
+				crtVertex.arcLength = dist;
 			}
 		}
 		private void ReparametrizeValued(int from,int to)
@@ -599,8 +597,7 @@ namespace Curves
 					averageVertex = inputCurve.VertexAt(j);
 					Vector averageLaplacian = (inputCurve.VertexAt(j-1) - averageVertex) * blendWeightRatio + 
 												(inputCurve.VertexAt(j+1) - averageVertex) * (1 - blendWeightRatio);                    								
-					Vertex averageLaplacianVertex = new Vertex(averageLaplacian.X, averageLaplacian.Y);									
-					averageVertex = new Vertex(averageVertex.X + lambda * averageLaplacianVertex.X, averageVertex.Y + lambda * averageLaplacianVertex.Y, averageVertex.Value);					
+					averageVertex = new Vertex(averageVertex.X + lambda * averageLaplacian.X, averageVertex.Y + lambda * averageLaplacian.Y, averageVertex.Value);					
 					// valuedindex is copied only so HasValue reports whether the source vertex had
 					// a value, which is then carried into the output.
 					averageVertex.valuedindex = inputCurve.VertexAt(j).valuedindex;
@@ -625,8 +622,7 @@ namespace Curves
 					averageVertex = lcurve.VertexAt(j);
                     Vector averageLaplacian = (lcurve.VertexAt(j-1) - averageVertex) * blendWeightRatio + 
 												(lcurve.VertexAt(j+1) - averageVertex) * (1 - blendWeightRatio);                    								
-					Vertex averageLaplacianVertex = new Vertex(averageLaplacian.X, averageLaplacian.Y);									
-					averageVertex = new Vertex(averageVertex.X + mu * averageLaplacianVertex.X, averageVertex.Y + mu * averageLaplacianVertex.Y, averageVertex.Value);					
+					averageVertex = new Vertex(averageVertex.X + mu * averageLaplacian.X, averageVertex.Y + mu * averageLaplacian.Y, averageVertex.Value);					
 					averageVertex.valuedindex = lcurve.VertexAt(j).valuedindex;
 
 					if (averageVertex.HasValue)

@@ -111,9 +111,9 @@ namespace Curves.Acceleration {
 				// Removing from nodes inside this foreach is allowed only because the loop breaks
 				// straight after the change.
 				foreach(SphereNode n in nodes) {
-					float useless = n.minDistanceTo(x, y, z) + n.radius;
+					float centerDistance = n.minDistanceTo(x, y, z) + n.radius;
 					float r = nd.radius + n.radius;
-					if(useless < DISTANCE_FACTOR * r) {
+					if(centerDistance < DISTANCE_FACTOR * r) {
 						nodes.Remove(n);
 						SphereNode newNode = new InternalSphereNode(nd, n);
 						nodes.Add(newNode);

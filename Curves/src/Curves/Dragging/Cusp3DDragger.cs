@@ -86,7 +86,7 @@ namespace Curves.Dragging
 					Point w = new Point(theCurve);
 
 					// Forward scan over segments from the next vertex.
-					int index = (int)Math.Floor((double)thePoint.Index)+1;
+					int index = (int)Math.Floor(thePoint.Index)+1;
 					w.Index = index;
 					minPoint.Index = theCurve.GetClosest3DPointToLine(x,y,pointArcLength,thePoint,w,kforward,out minError).Index;
 					minError += kdforward;
@@ -114,7 +114,7 @@ namespace Curves.Dragging
 
 					// Backward scan, which first takes the partial segment ending at the current
 					// point.
-					index = (int)Math.Floor((double)thePoint.Index);
+					index = (int)Math.Floor(thePoint.Index);
 
 					v.Index = index;
 

@@ -71,15 +71,12 @@ namespace VideoMotion.SIFTFlow {
 		private void CleanupFeatures(int f) {
 			if(features[f] == null)
 				return;
-			// Always false here because of the null check above, so the working bitmap is dropped
-			// whenever debug info is off.
-			bool first = features[f] == null;
-			if(! first && ! KeepDebugInfo)
+			if(! KeepDebugInfo)
 				features[f].usedBitmap = null;
 			// A frame's features must stay until both neighbouring match sets exist; after that
 			// the descriptors are no longer needed.
-			bool second = (f > 0 && matches[f-1] == null || f < GetFrameCount()-1 && matches[f] == null);
-			if(!second) {
+			bool matchesPending = (f > 0 && matches[f-1] == null || f < GetFrameCount()-1 && matches[f] == null);
+			if(!matchesPending) {
 				if(KeepDebugInfo) {
 					features[f].ClearDescriptorInfo();
 				} else {

@@ -97,28 +97,27 @@ namespace VideoMotion.SIFTFlow
                 globalmotion = source.globalmotions[ff];
             }
 
-            PointF globalmotion_next = new PointF(0, 0);
+            PointF globalmotion_prev = new PointF(0, 0);
             // Incoming matches are indexed ff-1, so they take the global motion of the previous
             // frame.
             if (relativeMotions && source.globalmotions != null && ff>0 && source.globalmotions.Length > (ff-1))
             {
 
-                globalmotion_next = source.globalmotions[ff-1];
+                globalmotion_prev = source.globalmotions[ff-1];
             }
 			//paint the extracted matches
 
 			if (ff>0)
 			if (source.matches[ff-1]!=null)
 			{
-				float _matchOOpacity = matchOOpacity;
-				if (_matchOOpacity > 0)
+				if (matchOOpacity > 0)
 				{
 					Color color = Color.Orange;
-					paintKeypoints(g,source.matches[ff-1].from,source.matches[ff-1].framebounds,bounds,color,_matchOOpacity,_matchOOpacity*boundsOpacity);
+					paintKeypoints(g,source.matches[ff-1].from,source.matches[ff-1].framebounds,bounds,color,matchOOpacity,matchOOpacity*boundsOpacity);
 
                     if ((ff > 0) && (source.matches[ff - 1] != null))
                     {
-                        paintKeypointMotions(g, source.matches[ff - 1].from, source.matches[ff - 1].to, globalmotion_next, source.matches[ff - 1].framebounds, bounds, color, _matchOOpacity * arrowsOpacity);
+                        paintKeypointMotions(g, source.matches[ff - 1].from, source.matches[ff - 1].to, globalmotion_prev, source.matches[ff - 1].framebounds, bounds, color, matchOOpacity * arrowsOpacity);
                     }
 				}
 			}
@@ -128,14 +127,13 @@ namespace VideoMotion.SIFTFlow
 			if (ff<source.GetFrameCount()-1)
 			if (source.matches[ff]!=null)
 			{
-				float _matchEOpacity = matchEOpacity;
-				if (_matchEOpacity > 0)
+				if (matchEOpacity > 0)
 				{
 					Color color = Color.Red;
-					paintKeypoints(g,source.matches[ff].from,source.matches[ff].framebounds,bounds,color,_matchEOpacity,_matchEOpacity*boundsOpacity);
-                    if ((ff < source.GetFrameCount() - 1) && (source.matches[(int)ff] != null))
+					paintKeypoints(g,source.matches[ff].from,source.matches[ff].framebounds,bounds,color,matchEOpacity,matchEOpacity*boundsOpacity);
+                    if ((ff < source.GetFrameCount() - 1) && (source.matches[ff] != null))
                     {
-                        paintKeypointMotions(g, source.matches[ff].from, source.matches[ff].to, globalmotion, source.matches[ff].framebounds, bounds, color, _matchEOpacity * arrowsOpacity);
+                        paintKeypointMotions(g, source.matches[ff].from, source.matches[ff].to, globalmotion, source.matches[ff].framebounds, bounds, color, matchEOpacity * arrowsOpacity);
                     }
 				}
 			}
@@ -338,11 +336,11 @@ namespace VideoMotion.SIFTFlow
 
 		}
 
-        private void paintSpeedPlot(Graphics g, RectangleF bounds, int f, Color color, float opacity)
+        private void paintSpeedPlot(Graphics g, RectangleF bounds, int ff, Color color, float opacity)
         {
             if (opacity == 0) return;
 
-            // Scatter plot of the per-match displacement for frame f, centred in bounds.
+            // Scatter plot of the per-match displacement for frame ff, centred in bounds.
             Brush speedBrush = new SolidBrush(Color.FromArgb((int)(opacity * 0.3f * 255), color));
             Pen axePen = new Pen(Color.FromArgb((int)(opacity * 0.5f * 255), Color.Black), 1.0f);
 
@@ -355,29 +353,26 @@ namespace VideoMotion.SIFTFlow
             //y-axe
             g.DrawLine(axePen, bounds.X + bounds.Width / 2, bounds.Y, bounds.X + bounds.Width/2, bounds.Y + bounds.Height);
 
-            int ff = (int)f;
             if (ff < source.GetFrameCount() - 1) if (source.matches[ff] != null)
                 {
 
-                    // Despite their names, minDX and minDY start at the lowest float and end up as
-                    // the largest displacement, while maxDX and maxDY end up as the smallest.
-                    float minDX = float.MinValue;
-                    float maxDX = float.MaxValue;
-                    float minDY = float.MinValue;
-                    float maxDY = float.MaxValue;
+                    float maxDX = float.MinValue;
+                    float minDX = float.MaxValue;
+                    float maxDY = float.MinValue;
+                    float minDY = float.MaxValue;
                     float dx, dy;
 
                     if (source.matches[ff] != null) for (int i = 0; i < source.matches[ff].to.Length; i++)
                     {
                         dx = (source.matches[ff].to[i].X - source.matches[ff].from[i].X);
 
-                        if (dx > minDX) minDX = dx;
-                        if (dx < maxDX) maxDX = dx;
+                        if (dx > maxDX) maxDX = dx;
+                        if (dx < minDX) minDX = dx;
 
                         dy=(source.matches[ff].to[i].Y - source.matches[ff].from[i].Y);
 
-                        if (dy > minDY) minDY = dy;
-                        if (dy < maxDY) maxDY = dy;
+                        if (dy > maxDY) maxDY = dy;
+                        if (dy < minDY) minDY = dy;
 
                     }
 
@@ -385,8 +380,8 @@ namespace VideoMotion.SIFTFlow
                     // with a 20% margin, fits the bounds. For example, a width of 200 and a
                     // largest |dx| of 0.05 give 200/0.12, about 1667.
                     float gain = 1000000;
-                    float max_full_width = System.Math.Max(System.Math.Abs(minDX), System.Math.Abs(maxDX)) * 2 * 1.2f;
-                    float max_full_height = System.Math.Max(System.Math.Abs(minDY), System.Math.Abs(maxDY)) * 2 * 1.2f;
+                    float max_full_width = System.Math.Max(System.Math.Abs(maxDX), System.Math.Abs(minDX)) * 2 * 1.2f;
+                    float max_full_height = System.Math.Max(System.Math.Abs(maxDY), System.Math.Abs(minDY)) * 2 * 1.2f;
                     if (max_full_width * gain > bounds.Width) gain = bounds.Width / max_full_width;
                     if (max_full_height * gain > bounds.Height) gain = bounds.Height / max_full_height;
                         
