@@ -13,7 +13,7 @@ using CPoint = Curves.Point;
 
 public class LibraryTests
 {
-	// ---------- Job 12: AnimationLib ----------
+	// ---------- AnimationLib ----------
 
 	// A manager whose background thread is gone, so only the test's Update(t) calls drive it.
 	static AnimationManager StoppedManager()
@@ -173,7 +173,7 @@ public class LibraryTests
 		finally { m.Stop(); }
 	}
 
-	// ---------- Job 13: Curves ----------
+	// ---------- Curves ----------
 
 	static Curve Make(params float[] xyv)
 	{
@@ -374,7 +374,7 @@ public class LibraryTests
 		}
 	}
 
-	// ---------- Job 14: curve draggers ----------
+	// ---------- curve draggers ----------
 
 	// Straight path x = 2 * frame, y = 50, frames 0..50: the value under the pointer is x / 2.
 	static Curve Line()

@@ -10,7 +10,7 @@ using VideoMotion.SIFTFlow;
 using VideoSource;
 using Xunit;
 
-// The motion library (job 15) and the parts that it rests on: the video source, the SIFT
+// The motion library and the parts that it rests on: the video source, the SIFT
 // stand-in, the extractor's thread and the motion file.
 public class MotionTests
 {

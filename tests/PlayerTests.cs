@@ -10,7 +10,7 @@ using VideoSource;
 using Xunit;
 using static TestMedia;
 
-// The player's jobs, driven through its own handlers as a user's input reaches them.
+// The player, driven through its own handlers as a user's input reaches them.
 public class PlayerTests
 {
 	static readonly Bitmap[] clip = MovingSquare(12);

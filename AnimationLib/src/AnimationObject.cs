@@ -108,7 +108,6 @@ namespace AnimationLib
 			names = new string[1];
 			
 			// allocate and init val and k_t
-			int n = startAt.Length;
 			// values[0] stays 0 until the first update, not v0, and names[0] stays null.
 			values = new double[1];
 			k_t = new double[1];
