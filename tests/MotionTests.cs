@@ -76,8 +76,8 @@ public class MotionTests
 	public void RendererDrawsMatchArrowsUpToTheLastFrame()
 	{
 		SIFTFlowExtractor motion = (SIFTFlowExtractor)Process(Open(TestMedia.WriteAvi("arrows.avi", clip, false)));
-		motion.renderer.matchOOpacity = 1;
-		motion.renderer.matchEOpacity = 1;
+		motion.renderer.incomingMatchesOpacity = 1;
+		motion.renderer.outgoingMatchesOpacity = 1;
 		// Outgoing arrows on the frame before the last, incoming ones on the last.
 		foreach (int frame in new[] { clip.Length - 2, clip.Length - 1 })
 		{
@@ -98,7 +98,7 @@ public class MotionTests
 	{
 		string path = TestMedia.WriteAvi("saved.avi", clip, true);
 		SIFTFlowExtractor motion = (SIFTFlowExtractor)Process(Open(path));
-		motion.renderer.matchOOpacity = 0.25f;
+		motion.renderer.incomingMatchesOpacity = 0.25f;
 		VideoMotionFactory.SaveMotion(motion, path + ".motion");
 		VideoFileSource.overrideFilename = null;
 		foreach (SIFTFlowExtractor loaded in new[] {
@@ -107,7 +107,7 @@ public class MotionTests
 		{
 			Assert.True(loaded.IsFullyProcessed());
 			Assert.Equal(path, ((VideoFileSource)loaded.VideoFrames).VideoSource);
-			Assert.Equal(0.25f, loaded.renderer.matchOOpacity);
+			Assert.Equal(0.25f, loaded.renderer.incomingMatchesOpacity);
 			Curves.Curve before = motion.GetMotionTrajectory(2, SquareCentre(2), int.MaxValue, bounds);
 			Curves.Curve after = loaded.GetMotionTrajectory(2, SquareCentre(2), int.MaxValue, bounds);
 			Assert.Equal(before.VerticesCount(), after.VerticesCount());

@@ -29,10 +29,10 @@ namespace VideoMotion.SIFTFlow
             this.workingBitmapOpacityText = new System.Windows.Forms.TextBox();
             this.keypointOpacityLabel = new System.Windows.Forms.Label();
             this.keypointOpacityText = new System.Windows.Forms.TextBox();
-            this.matchEOpacityLabel = new System.Windows.Forms.Label();
-            this.matchEOpacityText = new System.Windows.Forms.TextBox();
-            this.matchOOpacityLabel = new System.Windows.Forms.Label();
-            this.matchOOpacityText = new System.Windows.Forms.TextBox();
+            this.outgoingMatchesOpacityLabel = new System.Windows.Forms.Label();
+            this.outgoingMatchesOpacityText = new System.Windows.Forms.TextBox();
+            this.incomingMatchesOpacityLabel = new System.Windows.Forms.Label();
+            this.incomingMatchesOpacityText = new System.Windows.Forms.TextBox();
             this.flowArrowsOpacityLabel = new System.Windows.Forms.Label();
             this.flowArrowsOpacityText = new System.Windows.Forms.TextBox();
             this.boundsOpacityLabel = new System.Windows.Forms.Label();
@@ -98,37 +98,37 @@ namespace VideoMotion.SIFTFlow
             this.keypointOpacityText.TabIndex = 5;
             this.keypointOpacityText.TextChanged += new System.EventHandler(this.setting_Changed);
             // 
-            // matchEOpacityLabel
+            // outgoingMatchesOpacityLabel
             // 
-            this.matchEOpacityLabel.AutoSize = true;
-            this.matchEOpacityLabel.Location = new System.Drawing.Point(12, 99);
-            this.matchEOpacityLabel.Name = "matchEOpacityLabel";
-            this.matchEOpacityLabel.TabIndex = 6;
-            this.matchEOpacityLabel.Text = "Outgoing matches opacity";
+            this.outgoingMatchesOpacityLabel.AutoSize = true;
+            this.outgoingMatchesOpacityLabel.Location = new System.Drawing.Point(12, 99);
+            this.outgoingMatchesOpacityLabel.Name = "outgoingMatchesOpacityLabel";
+            this.outgoingMatchesOpacityLabel.TabIndex = 6;
+            this.outgoingMatchesOpacityLabel.Text = "Outgoing matches opacity";
             // 
-            // matchEOpacityText
+            // outgoingMatchesOpacityText
             // 
-            this.matchEOpacityText.Location = new System.Drawing.Point(200, 96);
-            this.matchEOpacityText.Name = "matchEOpacityText";
-            this.matchEOpacityText.Size = new System.Drawing.Size(60, 22);
-            this.matchEOpacityText.TabIndex = 7;
-            this.matchEOpacityText.TextChanged += new System.EventHandler(this.setting_Changed);
+            this.outgoingMatchesOpacityText.Location = new System.Drawing.Point(200, 96);
+            this.outgoingMatchesOpacityText.Name = "outgoingMatchesOpacityText";
+            this.outgoingMatchesOpacityText.Size = new System.Drawing.Size(60, 22);
+            this.outgoingMatchesOpacityText.TabIndex = 7;
+            this.outgoingMatchesOpacityText.TextChanged += new System.EventHandler(this.setting_Changed);
             // 
-            // matchOOpacityLabel
+            // incomingMatchesOpacityLabel
             // 
-            this.matchOOpacityLabel.AutoSize = true;
-            this.matchOOpacityLabel.Location = new System.Drawing.Point(12, 127);
-            this.matchOOpacityLabel.Name = "matchOOpacityLabel";
-            this.matchOOpacityLabel.TabIndex = 8;
-            this.matchOOpacityLabel.Text = "Incoming matches opacity";
+            this.incomingMatchesOpacityLabel.AutoSize = true;
+            this.incomingMatchesOpacityLabel.Location = new System.Drawing.Point(12, 127);
+            this.incomingMatchesOpacityLabel.Name = "incomingMatchesOpacityLabel";
+            this.incomingMatchesOpacityLabel.TabIndex = 8;
+            this.incomingMatchesOpacityLabel.Text = "Incoming matches opacity";
             // 
-            // matchOOpacityText
+            // incomingMatchesOpacityText
             // 
-            this.matchOOpacityText.Location = new System.Drawing.Point(200, 124);
-            this.matchOOpacityText.Name = "matchOOpacityText";
-            this.matchOOpacityText.Size = new System.Drawing.Size(60, 22);
-            this.matchOOpacityText.TabIndex = 9;
-            this.matchOOpacityText.TextChanged += new System.EventHandler(this.setting_Changed);
+            this.incomingMatchesOpacityText.Location = new System.Drawing.Point(200, 124);
+            this.incomingMatchesOpacityText.Name = "incomingMatchesOpacityText";
+            this.incomingMatchesOpacityText.Size = new System.Drawing.Size(60, 22);
+            this.incomingMatchesOpacityText.TabIndex = 9;
+            this.incomingMatchesOpacityText.TextChanged += new System.EventHandler(this.setting_Changed);
             // 
             // flowArrowsOpacityLabel
             // 
@@ -267,10 +267,10 @@ namespace VideoMotion.SIFTFlow
             this.Controls.Add(this.workingBitmapOpacityText);
             this.Controls.Add(this.keypointOpacityLabel);
             this.Controls.Add(this.keypointOpacityText);
-            this.Controls.Add(this.matchEOpacityLabel);
-            this.Controls.Add(this.matchEOpacityText);
-            this.Controls.Add(this.matchOOpacityLabel);
-            this.Controls.Add(this.matchOOpacityText);
+            this.Controls.Add(this.outgoingMatchesOpacityLabel);
+            this.Controls.Add(this.outgoingMatchesOpacityText);
+            this.Controls.Add(this.incomingMatchesOpacityLabel);
+            this.Controls.Add(this.incomingMatchesOpacityText);
             this.Controls.Add(this.flowArrowsOpacityLabel);
             this.Controls.Add(this.flowArrowsOpacityText);
             this.Controls.Add(this.boundsOpacityLabel);
@@ -302,10 +302,10 @@ namespace VideoMotion.SIFTFlow
         private System.Windows.Forms.TextBox workingBitmapOpacityText;
         private System.Windows.Forms.Label keypointOpacityLabel;
         private System.Windows.Forms.TextBox keypointOpacityText;
-        private System.Windows.Forms.Label matchEOpacityLabel;
-        private System.Windows.Forms.TextBox matchEOpacityText;
-        private System.Windows.Forms.Label matchOOpacityLabel;
-        private System.Windows.Forms.TextBox matchOOpacityText;
+        private System.Windows.Forms.Label outgoingMatchesOpacityLabel;
+        private System.Windows.Forms.TextBox outgoingMatchesOpacityText;
+        private System.Windows.Forms.Label incomingMatchesOpacityLabel;
+        private System.Windows.Forms.TextBox incomingMatchesOpacityText;
         private System.Windows.Forms.Label flowArrowsOpacityLabel;
         private System.Windows.Forms.TextBox flowArrowsOpacityText;
         private System.Windows.Forms.Label boundsOpacityLabel;

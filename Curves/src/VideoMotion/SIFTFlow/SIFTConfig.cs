@@ -27,8 +27,8 @@ namespace VideoMotion.SIFTFlow
             videoOpacityText.Text = r.videoOpacity.ToString();
             workingBitmapOpacityText.Text = r.workingBitmapOpacity.ToString();
             keypointOpacityText.Text = r.keypointOpacity.ToString();
-            matchEOpacityText.Text = r.matchEOpacity.ToString();
-            matchOOpacityText.Text = r.matchOOpacity.ToString();
+            outgoingMatchesOpacityText.Text = r.outgoingMatchesOpacity.ToString();
+            incomingMatchesOpacityText.Text = r.incomingMatchesOpacity.ToString();
             flowArrowsOpacityText.Text = r.flowArrowsOpacity.ToString();
             boundsOpacityText.Text = r.boundsOpacity.ToString();
             arrowsOpacityText.Text = r.arrowsOpacity.ToString();
@@ -52,8 +52,8 @@ namespace VideoMotion.SIFTFlow
             r.videoOpacity = parse(videoOpacityText, r.videoOpacity);
             r.workingBitmapOpacity = parse(workingBitmapOpacityText, r.workingBitmapOpacity);
             r.keypointOpacity = parse(keypointOpacityText, r.keypointOpacity);
-            r.matchEOpacity = parse(matchEOpacityText, r.matchEOpacity);
-            r.matchOOpacity = parse(matchOOpacityText, r.matchOOpacity);
+            r.outgoingMatchesOpacity = parse(outgoingMatchesOpacityText, r.outgoingMatchesOpacity);
+            r.incomingMatchesOpacity = parse(incomingMatchesOpacityText, r.incomingMatchesOpacity);
             r.flowArrowsOpacity = parse(flowArrowsOpacityText, r.flowArrowsOpacity);
             r.boundsOpacity = parse(boundsOpacityText, r.boundsOpacity);
             r.arrowsOpacity = parse(arrowsOpacityText, r.arrowsOpacity);

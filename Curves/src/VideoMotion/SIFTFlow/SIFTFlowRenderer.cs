@@ -15,8 +15,8 @@ namespace VideoMotion.SIFTFlow
 		internal float videoOpacity;
 		internal float workingBitmapOpacity;
 		internal float keypointOpacity;
-		internal float matchEOpacity;
-		internal float matchOOpacity;
+		internal float outgoingMatchesOpacity;
+		internal float incomingMatchesOpacity;
 		internal float flowArrowsOpacity;
 		internal float boundsOpacity;
         internal float arrowsOpacity;
@@ -37,8 +37,8 @@ namespace VideoMotion.SIFTFlow
 			videoOpacity = 0.6f;
 			workingBitmapOpacity = 0;
 			keypointOpacity = 0;
-			matchEOpacity = 0.5f;
-			matchOOpacity = 0.0f;
+			outgoingMatchesOpacity = 0.5f;
+			incomingMatchesOpacity = 0.0f;
 			flowArrowsOpacity=0;
 			boundsOpacity = 0;
             arrowsOpacity = 1.0f;
@@ -110,14 +110,14 @@ namespace VideoMotion.SIFTFlow
 			if (ff>0)
 			if (source.matches[ff-1]!=null)
 			{
-				if (matchOOpacity > 0)
+				if (incomingMatchesOpacity > 0)
 				{
 					Color color = Color.Orange;
-					paintKeypoints(g,source.matches[ff-1].from,source.matches[ff-1].framebounds,bounds,color,matchOOpacity,matchOOpacity*boundsOpacity);
+					paintKeypoints(g,source.matches[ff-1].from,source.matches[ff-1].framebounds,bounds,color,incomingMatchesOpacity,incomingMatchesOpacity*boundsOpacity);
 
                     if ((ff > 0) && (source.matches[ff - 1] != null))
                     {
-                        paintKeypointMotions(g, source.matches[ff - 1].from, source.matches[ff - 1].to, globalmotion_prev, source.matches[ff - 1].framebounds, bounds, color, matchOOpacity * arrowsOpacity);
+                        paintKeypointMotions(g, source.matches[ff - 1].from, source.matches[ff - 1].to, globalmotion_prev, source.matches[ff - 1].framebounds, bounds, color, incomingMatchesOpacity * arrowsOpacity);
                     }
 				}
 			}
@@ -127,13 +127,13 @@ namespace VideoMotion.SIFTFlow
 			if (ff<source.GetFrameCount()-1)
 			if (source.matches[ff]!=null)
 			{
-				if (matchEOpacity > 0)
+				if (outgoingMatchesOpacity > 0)
 				{
 					Color color = Color.Red;
-					paintKeypoints(g,source.matches[ff].from,source.matches[ff].framebounds,bounds,color,matchEOpacity,matchEOpacity*boundsOpacity);
+					paintKeypoints(g,source.matches[ff].from,source.matches[ff].framebounds,bounds,color,outgoingMatchesOpacity,outgoingMatchesOpacity*boundsOpacity);
                     if ((ff < source.GetFrameCount() - 1) && (source.matches[ff] != null))
                     {
-                        paintKeypointMotions(g, source.matches[ff].from, source.matches[ff].to, globalmotion, source.matches[ff].framebounds, bounds, color, matchEOpacity * arrowsOpacity);
+                        paintKeypointMotions(g, source.matches[ff].from, source.matches[ff].to, globalmotion, source.matches[ff].framebounds, bounds, color, outgoingMatchesOpacity * arrowsOpacity);
                     }
 				}
 			}
@@ -540,8 +540,8 @@ namespace VideoMotion.SIFTFlow
 			writer.Write((double)videoOpacity);
 			writer.Write((double)workingBitmapOpacity);
 			writer.Write((double)keypointOpacity);
-			writer.Write((double)matchEOpacity);
-			writer.Write((double)matchOOpacity);
+			writer.Write((double)outgoingMatchesOpacity);
+			writer.Write((double)incomingMatchesOpacity);
 			writer.Write((double)flowArrowsOpacity);
 		}
 
@@ -551,8 +551,8 @@ namespace VideoMotion.SIFTFlow
 			videoOpacity=(float)reader.ReadDouble();
 			workingBitmapOpacity=(float)reader.ReadDouble();
 			keypointOpacity=(float)reader.ReadDouble();
-			matchEOpacity=(float)reader.ReadDouble();
-			matchOOpacity=(float)reader.ReadDouble();
+			outgoingMatchesOpacity=(float)reader.ReadDouble();
+			incomingMatchesOpacity=(float)reader.ReadDouble();
 			flowArrowsOpacity=(float)reader.ReadDouble();
 		}
 
